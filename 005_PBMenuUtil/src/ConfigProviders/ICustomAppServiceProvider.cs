@@ -1,0 +1,19 @@
+using DynamicData;
+
+namespace PB_Menu.Util.ConfigProviders
+{
+    public interface ICustomAppServiceProvider
+    {
+        IObservableCache<CustomAppInfo, int> CustomApps { get; }
+
+        void SaveCustomAppSettings(CustomAppInfo app);
+
+        void SaveCustomAppName(int index, string name);
+
+        void SaveCustomAppIconPath(int index, string path);
+
+        void SaveCustomAppAutoStart(int index, bool isEnabled);
+
+        void SaveCustomAppDelay(int index, int delay);
+    }
+}

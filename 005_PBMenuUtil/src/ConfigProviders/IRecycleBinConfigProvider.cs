@@ -1,0 +1,7 @@
+namespace PB_Menu.Util.ConfigProviders
+{
+    public interface IRecycleBinConfigProvider
+    {
+        bool ImmediatelyDeleteOn { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace PB_Menu.Util.ConfigProviders
+{
+    public interface ITestPatternConfigProvider
+    {
+        byte LastTestPatternID { get; set; }
+        string ScreenResolutionsForTestPatterns { get; }
+        bool ShowComputerName { get; set; }
+        bool ShowIpAddress { get; set; }
+        bool ShowDisplayID { get; set; }
+        bool MenuAboveTestPattern { get; set; }
+
+        void SaveTestpatternInfo(bool showComputerName, bool showDisplayID, bool showIpAddress);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PB_Menu.Util
+{
+    public interface ICustomAppConfig
+    {
+        Dictionary<int, CustomAppSettings> CustomAppDictionary { get; set; }
+    }
+}

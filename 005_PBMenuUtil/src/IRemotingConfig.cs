@@ -1,0 +1,7 @@
+namespace PB_Menu.Util
+{
+    public interface IRemotingConfig
+    {
+        bool AllowFileExecution { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PB_Menu.Util
+{
+    public interface ITaskbarConfig
+    {
+        bool TaskbarStateUponStart { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PB_Menu.Util
+{
+    public interface ITestPatternConfig
+    {
+        byte LastTestPatternID { get; set; }
+    }
+}

@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Reactive.Linq;
+using Sellaza.Core;
+using Sellaza.Log;
+
+namespace PB_Menu.Util.PbRemote
+{
+    /// <summary>
+    /// Writes health reports from the multicast group into a dictionary owned by the caller, keyed
+    /// by sender IP. The latest report per address replaces the earlier one.
+    /// </summary>
+    public class PbHealthUtil
+    {
+        private readonly CompositeDisposable _disposable = new CompositeDisposable();
+        private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse("239.0.0.11"), 0);
+        private readonly Dictionary<IPAddress, PbHealthItem> _pbHealthItemDictionary;
+        private const int PB_HEALTH_PORT = 8992;
+        private PbHealthConnection _conn;
+
+        public PbHealthUtil(Dictionary<IPAddress, PbHealthItem> pbHealthItemDictionary)
+        {
+            _pbHealthItemDictionary = pbHealthItemDictionary;
+        }
+
+        public void StartPbRemotingService()
+        {
+            // Binds local port 8992. The group endpoint carries port 0.
+            _conn = new PbHealthConnection(_remote, PB_HEALTH_PORT);
+            _conn.PbHealthMessageObservable.WhereNotNull().Subscribe(HandlePbRemoteMessage).DisposeWith(_disposable);
+            _conn.Connect();
+            
+        }
+
+        public void HandlePbRemoteMessage(PbHealthItem item)
+        {
+            // IP is built from four byte values, so Parse accepts it.
+            _pbHealthItemDictionary[IPAddress.Parse(item.IP)] = item;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace PB_Menu.Util.PbRemote
+{
+    public enum Status
+    {
+        Success,
+        Error
+    }
+}

@@ -1,0 +1,95 @@
+using System.Linq;
+using System.Security.Principal;
+
+
+namespace PB_Menu.Util
+{
+    /// <summary>
+    /// Contains methods to statically get system information on a Windows system, taken from WMI and the registry.
+    /// </summary>
+    public class SystemInfo
+    {
+        /// <summary>
+        /// Gets operating system information. This method retrieves details such as the OS name, caption, architecture,
+        /// and service pack version through WMI and returns them as a tuple.
+        /// </summary>
+        /// <returns>
+        /// A tuple containing the operating system details.
+        /// </returns>
+        public static (string, string, string, string) GetOperatingSystemInfo()
+        {
+
+            // All four fields start empty, so a missing WMI property or an empty result comes back
+            // as "" rather than null.
+            string os_name = "";
+            string os_caption = "";
+            string os_arch = "";
+            string os_version = "";
+            System.Management.ManagementObjectSearcher searcher =
+                new System.Management.ManagementObjectSearcher("select * from Win32_OperatingSystem");
+
+            // Every property is read on each pass, so if the query returned more than one instance
+            // the last one's values would win; Win32_OperatingSystem normally yields a single row.
+            foreach (System.Management.ManagementBaseObject managementObject in searcher.Get())
+            {
+                if (managementObject["Name"] != null)
+                {
+                    os_name = managementObject["Name"].ToString();
+                }
+
+                if (managementObject["Caption"] != null)
+                {
+                    os_caption = managementObject["Caption"].ToString();
+                }
+                if (managementObject["OSArchitecture"] != null)
+                {
+                    os_arch = managementObject["OSArchitecture"].ToString();
+                }
+                // CSDVersion stays null when no service pack is installed, leaving os_version
+                // empty.
+                if (managementObject["CSDVersion"] != null)
+                {
+                    os_version = managementObject["CSDVersion"].ToString();
+                }
+
+            }
+            return (os_name, os_caption, os_arch, os_version);
+        }
+        /// <summary>
+        /// Gets processor information. This method retrieves the processor name from the registry and returns it.
+        /// </summary>
+        /// <returns>
+        /// A string containing the processor name.
+        /// </returns>
+        public static string GetProcessorInfo()
+        {
+            string Process = "";
+            // Only processor 0 is read; the key is opened read-only and never disposed here.
+            Microsoft.Win32.RegistryKey Registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            // A missing key makes the method return an empty string instead of throwing.
+            if (Registry == null)
+            {
+                return Process;
+            }
+            if (Registry.GetValue("ProcessorNameString") != null)
+            {
+                Process = Registry.GetValue("ProcessorNameString").ToString();
+            }
+            return Process;
+        }
+
+        /// <summary>
+        /// Checks if the current user has administrative privileges.
+        /// </summary>
+        /// <returns>
+        /// Returns true if the user has administrative privileges; otherwise, false.
+        /// </returns>
+        public static bool IsRunningAsAdmin()
+        {
+            // IsInRole checks the current token, so under UAC a non-elevated process run by an
+            // administrator returns false.
+            WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            return pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+        }
+    }
+}
