@@ -1,6 +1,4 @@
 using System.Runtime.InteropServices;
-using Sellaza.PandorasBox.ProjectSetup.Input;
-using Sellaza.PandorasBox.ProjectSetup.Output;
 using Newtonsoft.Json;
 
 namespace Sellaza.Interop.PandorasAutomation

@@ -1,0 +1,9 @@
+#!/usr/bin/env bash
+# Builds the whole solution (with the native stand-in) and runs all tests under mono.
+set -e
+cd "$(dirname "$0")"
+mkdir -p stubs/PandorasAutomation64/bin
+gcc -shared -fPIC -O2 -o stubs/PandorasAutomation64/bin/libPandorasAutomation64.so stubs/PandorasAutomation64/PandorasAutomation64.c
+dotnet build PBMenu.sln -nologo -v q
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+MONO_IOMAP=all xvfb-run -a mono "$runner" tests/bin/Debug/net48/PBMenu.Tests.dll -noshadow -parallel none "$@"
