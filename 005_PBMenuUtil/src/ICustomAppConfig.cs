@@ -4,6 +4,6 @@ namespace PB_Menu.Util
 {
     public interface ICustomAppConfig
     {
-        Dictionary<int, CustomAppSettings> CustomAppDictionary { get; set; }
+        Dictionary<int, CustomAppInfo> CustomAppDictionary { get; set; }
     }
 }

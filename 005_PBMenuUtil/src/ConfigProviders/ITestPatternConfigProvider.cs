@@ -9,6 +9,9 @@ namespace PB_Menu.Util.ConfigProviders
         bool ShowDisplayID { get; set; }
         bool MenuAboveTestPattern { get; set; }
 
+        /// <summary>
+        /// The parameter order differs from the property order above, so match the values by name.
+        /// </summary>
         void SaveTestpatternInfo(bool showComputerName, bool showDisplayID, bool showIpAddress);
     }
 }

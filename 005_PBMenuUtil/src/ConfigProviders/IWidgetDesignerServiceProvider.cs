@@ -10,6 +10,10 @@ namespace PB_Menu.Util.ConfigProviders
         bool IsWdViewerModeEnabled { get; set; }
         bool WdEnsureSingleInstance { get; set; }
 
+        /// <summary>
+        /// This is the only way to change the read-only members above, and each value is saved
+        /// separately.
+        /// </summary>
         void SaveWidgetDesignerInfo(string path, int mode, bool autoStart,
             int delay, bool isViewerMode, bool ensureSingleInstance, string projectPath);
     }

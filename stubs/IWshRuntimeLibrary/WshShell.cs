@@ -1,0 +1,52 @@
+// Stand-in for the Windows Script Host COM object (IWshRuntimeLibrary.WshShell). Compiled into
+// PB_Menu.Util, beside the project's IWshShortcut. A shortcut is saved as a small text file of
+// "Name=value" lines; creating a shortcut over an existing file reads that file back.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace IWshRuntimeLibrary
+{
+    public class WshShell
+    {
+        public object CreateShortcut(string pathLink)
+        {
+            return new WshShortcut(pathLink);
+        }
+    }
+
+    internal class WshShortcut : IWshShortcut
+    {
+        public WshShortcut(string fullName)
+        {
+            FullName = fullName;
+            if (!File.Exists(fullName)) return;
+            var values = File.ReadAllLines(fullName).Select(l => l.Split(new[] { '=' }, 2))
+                .Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]);
+            TargetPath = values.TryGetValue(nameof(TargetPath), out var target) ? target : "";
+            Arguments = values.TryGetValue(nameof(Arguments), out var arguments) ? arguments : "";
+            WorkingDirectory = values.TryGetValue(nameof(WorkingDirectory), out var directory) ? directory : "";
+            Description = values.TryGetValue(nameof(Description), out var description) ? description : "";
+            WindowStyle = values.TryGetValue(nameof(WindowStyle), out var style) && int.TryParse(style, out var s) ? s : 1;
+        }
+
+        public string FullName { get; }
+        public string Description { get; set; } = "";
+        public string WorkingDirectory { get; set; } = "";
+        public int WindowStyle { get; set; } = 1;
+        public string TargetPath { get; set; } = "";
+        public string Arguments { get; set; } = "";
+
+        public void Save()
+        {
+            File.WriteAllLines(FullName, new List<string>
+            {
+                nameof(TargetPath) + "=" + TargetPath,
+                nameof(Arguments) + "=" + Arguments,
+                nameof(WorkingDirectory) + "=" + WorkingDirectory,
+                nameof(Description) + "=" + Description,
+                nameof(WindowStyle) + "=" + WindowStyle
+            });
+        }
+    }
+}
