@@ -19,7 +19,7 @@ namespace PBMenu.Tests
             {
                 root.File("Pandoras Box 8.1.0/PandorasBox.exe");
                 root.File("Readme/notes.txt");
-                var util = new PandorasBoxUtil(new TestConfig(), new ShortcutLinkService(), data.Path);
+                var util = new PandorasBoxUtil(ConfigProviderTests.Fresh(), new ShortcutLinkService(), data.Path);
 
                 util.ReadPandorasBoxInfoFromPath(root.Path);
 
@@ -39,7 +39,7 @@ namespace PBMenu.Tests
                 root.File("PB 9/PandorasBoxClient.exe");
                 root.File("PB 9/data/tools/PandorasBoxFulldomeConverter.exe");
                 var plain = Path.GetDirectoryName(root.File("PB 7/PandorasBox.exe"));
-                var config = new TestConfig();
+                var config = ConfigProviderTests.Fresh();
                 var util = new PandorasBoxUtil(config, new ShortcutLinkService(), data.Path);
                 util.ReadPandorasBoxInfoFromPath(root.Path);
 
@@ -73,7 +73,7 @@ namespace PBMenu.Tests
                 var marker = Path.Combine(data.Path, "ran.txt");
                 FakeInstall.Script(Path.Combine(data.Path, "PandorasBox"), marker);
                 FakeInstall.Script(Path.Combine(data.Path, "PandorasBoxClient"), marker);
-                var config = new TestConfig();
+                var config = ConfigProviderTests.Fresh();
                 var util = new PandorasBoxUtil(config, new ShortcutLinkService(), data.Path);
 
                 config.SavePandorasBoxInfo("pb.exe", 1, false);
@@ -104,7 +104,7 @@ namespace PBMenu.Tests
             {
                 FakeInstall.Exe(Path.Combine(root.Path, "WD 6", "PB_Widget_Designer.exe"), "Pandoras Box Widget Designer", true);
                 FakeInstall.Exe(Path.Combine(root.Path, "Other", "PB_Widget_Designer.exe"), "Something Else");
-                var util = new WidgetDesignerUtil(new TestConfig(), new ShortcutLinkService(), data.Path);
+                var util = new WidgetDesignerUtil(ConfigProviderTests.Fresh(), new ShortcutLinkService(), data.Path);
 
                 util.ReadWidgetDesignerInfoFromPath(root.Path);
 
@@ -119,7 +119,7 @@ namespace PBMenu.Tests
         {
             using (var data = new TempDir())
             {
-                var config = new TestConfig();
+                var config = ConfigProviderTests.Fresh();
                 var util = new WidgetDesignerUtil(config, new ShortcutLinkService(), data.Path);
                 string Arguments() => FakeInstall.Shortcut(Link(data, "WidgetDesigner"))["Arguments"];
                 var v6 = new WidgetInfo("WD 6", "/opt/wd6", "/opt/wd6/PB_Widget_Designer.exe", WdVersion.V6);
@@ -155,7 +155,7 @@ namespace PBMenu.Tests
         {
             using (var data = new TempDir())
             {
-                var util = new WidgetDesignerUtil(new TestConfig(), new ShortcutLinkService(), data.Path);
+                var util = new WidgetDesignerUtil(ConfigProviderTests.Fresh(), new ShortcutLinkService(), data.Path);
                 Assert.False(util.UninstallWd(new[] { "Widget Designer 0.0.1" }));
             }
         }
@@ -175,7 +175,7 @@ namespace PBMenu.Tests
                     FakeInstall.Exe(Path.Combine(folder, "PB_Widget_Designer.exe"), "PB_Widget_Designer");
                     var marker = Path.Combine(root.Path, "uninstalled.txt");
                     FakeInstall.Script(Path.Combine(folder, "Uninstall.exe"), marker);
-                    var config = new TestConfig();
+                    var config = ConfigProviderTests.Fresh();
                     var util = new WidgetDesignerUtil(config, new ShortcutLinkService(), data.Path);
                     util.SaveWidgetDesignerSettings(util.WdInstallationInfo.Values.Single());
 
@@ -199,7 +199,7 @@ namespace PBMenu.Tests
             {
                 var exe = FakeInstall.Exe(Path.Combine(root.Path, "Mystique 2", "Mystique.exe"), "Mystique");
                 FakeInstall.Exe(Path.Combine(root.Path, "Fake", "Mystique.exe"), "Other");
-                var config = new TestConfig();
+                var config = ConfigProviderTests.Fresh();
                 var util = new MystiqueUtil(config, new ShortcutLinkService(), data.Path);
 
                 util.ReadMystiqueInfoFromPath(root.Path);

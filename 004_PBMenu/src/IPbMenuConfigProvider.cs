@@ -14,6 +14,7 @@ namespace PB_Menu
         IInfoSectionServiceProvider,
         IPandorasBoxConfigProvider,
         IWidgetDesignerServiceProvider,
+        IMystiqueConfigProvider,
         ITestPatternConfigProvider,
         IMiscellaneousConfigProvider,
         ITaskbarConfigProvider,

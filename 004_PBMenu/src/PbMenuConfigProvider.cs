@@ -1080,6 +1080,20 @@ namespace PB_Menu
             }
         }
 
+        public bool MenuAboveTestPattern
+        {
+            get => Settings.Default.MenuAboveTestPattern;
+            set
+            {
+                lock (_lockObject)
+                {
+                    Settings.Default.MenuAboveTestPattern = value;
+                    Settings.Default.Save();
+                }
+                OnPropertyChanged();
+            }
+        }
+
         public bool EnableTaskbarUponStart
         {
             get => Settings.Default.EnableTaskbarUponStart;
@@ -1523,12 +1537,12 @@ namespace PB_Menu
 
         public bool PbAutoStartEnabled
         {
-            get => Settings.Default.AllowFileExecution;
+            get => Settings.Default.PbAutoStartEnabled;
             set
             {
                 lock (_lockObject)
                 {
-                    Settings.Default.AllowFileExecution = value;
+                    Settings.Default.PbAutoStartEnabled = value;
                     Settings.Default.Save();
                 }
                 OnPropertyChanged();
@@ -1701,6 +1715,65 @@ namespace PB_Menu
             WdProjectPath = projectPath;
             IsWdViewerModeEnabled = isViewerMode;
             WdEnsureSingleInstance = ensureSingleInstance;
+        }
+
+        #endregion
+
+        #region Mystique
+
+        public string MystiquePath
+        {
+            get => Settings.Default.MystiquePath;
+            private set
+            {
+                lock (_lockObject)
+                {
+                    Settings.Default.MystiquePath = value;
+                    Settings.Default.Save();
+                }
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The folder of the selected Mystique executable; empty when none is selected.
+        /// </summary>
+        public string MystiqueInstallDirectoryPath =>
+            string.IsNullOrEmpty(MystiquePath) ? "" : System.IO.Path.GetDirectoryName(MystiquePath);
+
+        public bool MystiqueAutoStartEnabled
+        {
+            get => Settings.Default.MystiqueAutoStartEnabled;
+            private set
+            {
+                lock (_lockObject)
+                {
+                    Settings.Default.MystiqueAutoStartEnabled = value;
+                    Settings.Default.Save();
+                }
+                OnPropertyChanged();
+            }
+        }
+
+        public int MystiqueAutoStartDelay
+        {
+            get => Settings.Default.MystiqueAutoStartDelay;
+            private set
+            {
+                lock (_lockObject)
+                {
+                    Settings.Default.MystiqueAutoStartDelay = value;
+                    Settings.Default.Save();
+                }
+                OnPropertyChanged();
+            }
+        }
+
+        public void SaveMystiqueInfo(string path, bool autoStart, int delay)
+        {
+            MystiquePath = path;
+            MystiqueAutoStartEnabled = autoStart;
+            MystiqueAutoStartDelay = delay;
         }
 
         #endregion

@@ -21,7 +21,7 @@ namespace Sellaza.Log
         /// The file every logger appends to; its folder is created on the first line.
         /// </summary>
         public static string LogFilePath { get; set; } =
-            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "PB_Menu.log");
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Sellaza", "logs", "PB_Menu.log");
 
         public static ILog GetLog(Type type)
         {

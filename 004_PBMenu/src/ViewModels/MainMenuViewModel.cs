@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Sellaza.Log.IO;
 using DynamicData;
 
 namespace PB_Menu.ViewModels
@@ -297,7 +296,7 @@ namespace PB_Menu.ViewModels
                                                 return string.IsNullOrEmpty(t.Item1) || string.IsNullOrEmpty(t.Item2) || string.IsNullOrEmpty(t.Item3) ||
                                                        string.IsNullOrEmpty(t.Item4) || string.IsNullOrEmpty(t.Item5);
                                             })
-                                            .ToProperty(this, p => p.AddCustomAppButtonVisible , false);
+                                            .ToProperty(this, p => p.AddCustomAppButtonVisible, initialValue: false);
 
             // These slot flags start false and turn true only once that slot has a non-empty path.
             _customApp1Visible = this.WhenAnyValue(p => p.CustomApp1.AppPath)
@@ -305,7 +304,7 @@ namespace PB_Menu.ViewModels
                 {
                     return !string.IsNullOrEmpty(t);
                 })
-                .ToProperty(this, p => p.CustomApp1Visible, false);
+                .ToProperty(this, p => p.CustomApp1Visible, initialValue: false);
 
 
             _customApp2Visible = this.WhenAnyValue(p => p.CustomApp2.AppPath)
@@ -313,14 +312,14 @@ namespace PB_Menu.ViewModels
                 {
                     return !string.IsNullOrEmpty(t);
                 })
-                .ToProperty(this, p => p.CustomApp2Visible, false);
+                .ToProperty(this, p => p.CustomApp2Visible, initialValue: false);
 
             _customApp3Visible = this.WhenAnyValue(p => p.CustomApp3.AppPath)
                 .Select((t) =>
                 {
                     return !string.IsNullOrEmpty(t);
                 })
-                .ToProperty(this, p => p.CustomApp3Visible, false);
+                .ToProperty(this, p => p.CustomApp3Visible, initialValue: false);
 
 
             _customApp4Visible = this.WhenAnyValue(p => p.CustomApp4.AppPath)
@@ -328,14 +327,14 @@ namespace PB_Menu.ViewModels
                 {
                     return !string.IsNullOrEmpty(t);
                 })
-                .ToProperty(this, p => p.CustomApp4Visible, false);
+                .ToProperty(this, p => p.CustomApp4Visible, initialValue: false);
 
             _customApp5Visible = this.WhenAnyValue(p => p.CustomApp5.AppPath)
                 .Select((t) =>
                 {
                     return !string.IsNullOrEmpty(t);
                 })
-                .ToProperty(this, p => p.CustomApp5Visible, false);
+                .ToProperty(this, p => p.CustomApp5Visible, initialValue: false);
         }
 
         /// <summary>

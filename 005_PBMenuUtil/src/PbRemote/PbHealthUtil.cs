@@ -11,10 +11,10 @@ namespace PB_Menu.Util.PbRemote
     /// Writes health reports from the multicast group into a dictionary owned by the caller, keyed
     /// by sender IP. The latest report per address replaces the earlier one.
     /// </summary>
-    public class PbHealthUtil
+    public class PbHealthUtil : IDisposable
     {
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
-        private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse("239.0.0.11"), 0);
+        private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["PbHealthGroup"] ?? "239.0.0.11"), 0);
         private readonly Dictionary<IPAddress, PbHealthItem> _pbHealthItemDictionary;
         private const int PB_HEALTH_PORT = 8992;
         private PbHealthConnection _conn;
@@ -37,6 +37,15 @@ namespace PB_Menu.Util.PbRemote
         {
             // IP is built from four byte values, so Parse accepts it.
             _pbHealthItemDictionary[IPAddress.Parse(item.IP)] = item;
+        }
+
+        /// <summary>
+        /// Stops listening and releases the port.
+        /// </summary>
+        public void Dispose()
+        {
+            _disposable.Dispose();
+            _conn?.Dispose();
         }
     }
 }

@@ -17,7 +17,7 @@ namespace PB_Menu.Util.PbRemote
         private readonly List<IPbRemotingCommandHandler> _handlers;
 
         private readonly IPEndPoint _local = new IPEndPoint(IPAddress.Any, 49999);
-        private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse("239.0.0.12"), 49998);
+        private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["PbRemotingGroup"] ?? "239.0.0.12"), 49998);
         private readonly List<PbRemotingConnection> _connections = new List<PbRemotingConnection>();
 
         private readonly System.Func<IEnumerable<NetworkInfo>> _getAdapters;
