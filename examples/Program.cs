@@ -9,6 +9,7 @@ namespace Examples
     /// <summary>
     /// mesh SOURCE TARGET FOLDERID DMXID: clones a mesh through PbAuto and reads the result back.
     /// pattern KIND WIDTH HEIGHT FILE.png: writes a test pattern to a PNG file.
+    /// remote DATADIR: runs PB Menu's services without windows until Enter is pressed.
     /// </summary>
     internal static class Program
     {
@@ -35,7 +36,18 @@ namespace Examples
                 return 0;
             }
 
-            Console.Error.WriteLine("usage: Examples.exe mesh SOURCE TARGET FOLDERID DMXID | pattern KIND WIDTH HEIGHT FILE.png");
+            if (args.Length == 2 && args[0] == "remote")
+            {
+                using (var startup = new PB_Menu.PbMenuStartup(args[1], args[1]))
+                {
+                    startup.Start();
+                    Console.WriteLine("Remote control on UDP 49999, health listener on UDP 8992; Enter stops.");
+                    Console.ReadLine();
+                }
+                return 0;
+            }
+
+            Console.Error.WriteLine("usage: Examples.exe mesh SOURCE TARGET FOLDERID DMXID | pattern KIND WIDTH HEIGHT FILE.png | remote DATADIR");
             return 2;
         }
     }

@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using PB_Menu;
+using Sellaza.Log;
 
 namespace PBMenu.Tests
 {
@@ -17,6 +18,7 @@ namespace PBMenu.Tests
     {
         public static readonly IPEndPoint ServiceEndPoint = new IPEndPoint(IPAddress.Loopback, 49999);
         private readonly UdpClient _peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 49998));
+        private readonly string _logFilePath = LogManager.LogFilePath;
 
         public RemoteControl(Action<PbMenuStartup> beforeStart = null)
         {
@@ -66,6 +68,7 @@ namespace PBMenu.Tests
         public void Dispose()
         {
             Startup.Dispose();
+            LogManager.LogFilePath = _logFilePath;
             _peer.Dispose();
             Data.Dispose();
             Content.Dispose();

@@ -93,7 +93,15 @@ namespace Sellaza.Net
                 {
                     var (bytes, remote) = await client.ReceiveAsync();
                     if (bytes == null) break;
-                    NetEvent?.Invoke(this, new DataClientNetEvent(bytes, remote));
+                    try
+                    {
+                        NetEvent?.Invoke(this, new DataClientNetEvent(bytes, remote));
+                    }
+                    catch (Exception e)
+                    {
+                        // A failing handler does not end the connection.
+                        Log.Error("NetEvent handler failed: " + e.Message);
+                    }
                 }
             }
             catch (Exception e) when (!source.IsCancellationRequested)
