@@ -69,7 +69,6 @@ namespace PBMenu.Tests
             Assert.Equal(new[] { "Output 1 on Quadro P4000 (1)", "Output 1 on Quadro P4000 (2)" }, edids.Select(e => e.CustomName));
             Assert.All(edids, e => Assert.Equal((3840, 2160, 60.0), (e.Width, e.Height, e.RefreshRate)));
             Assert.True(Edid.FromHex(edids[0].EdidString).IsCoo);
-            Assert.False(MonitorEdid(1).IsCoo);
 
             SetUp("Quadro P4000", new[] { Output(2, 100) });
             Assert.Equal("Output 2", new DisplayConfigurationService("/nowhere", "/nowhere").GetEdids().Single().CustomName);

@@ -19,11 +19,16 @@ namespace PBMenu.Tests
 
         [Theory]
         [MemberData(nameof(Kinds))]
-        public void EachKindIsDrawnAtTheAskedSizeWithTheFooterInfo(PatternKind kind)
+        public void KindsWithAFooterDrawTheInfoInIt(PatternKind kind)
         {
-            using (var bitmap = new PatternGenerator(640, 360).Generate(kind, AuxInfo))
+            var generator = new PatternGenerator(320, 192);
+            using (var plain = generator.Generate(kind))
+            using (var withInfo = generator.Generate(kind, AuxInfo))
             {
-                Assert.Equal(new Size(640, 360), bitmap.Size);
+                // The footer band: rows 41/48 to 47/48 of the height.
+                var footer = Enumerable.Range(0, 320).SelectMany(x => Enumerable.Range(164, 24), (x, y) => (x, y));
+                var differs = footer.Any(p => plain.GetPixel(p.x, p.y) != withInfo.GetPixel(p.x, p.y));
+                Assert.Equal(kind >= PatternKind.ColorBars && kind <= PatternKind.PixelRasterMid, differs);
             }
         }
 

@@ -74,7 +74,10 @@ namespace Sellaza.Net
             {
                 connecting = Task.FromException<IClientWrapper>(e);
             }
-            lock (_lock) _source = source;
+            lock (_lock)
+            {
+                _source = source;
+            }
             Task.Run(() => ReceiveLoop(connecting, source));
         }
 
@@ -132,7 +135,10 @@ namespace Sellaza.Net
         public void Send(byte[] bytes, IPEndPoint remoteEndPoint = null)
         {
             IClientWrapper client;
-            lock (_lock) client = _client;
+            lock (_lock)
+            {
+                client = _client;
+            }
             if (client == null)
             {
                 Log.Error("Send without a connection");
