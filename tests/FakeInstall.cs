@@ -2,6 +2,8 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using PB_Menu.Util.Models;
+using Sellaza.Core.Models;
 using Xunit;
 
 namespace PBMenu.Tests
@@ -23,23 +25,35 @@ namespace PBMenu.Tests
         }
 
         /// <summary>
-        /// An executable shell script; running it appends its name to the marker file.
-        /// </summary>
-        /// <summary>
         /// The fields of a shortcut the Windows Script Host stand-in saved.
         /// </summary>
         public static Dictionary<string, string> Shortcut(string path)
         {
             Assert.True(File.Exists(path), path);
-            return File.ReadAllLines(path).Select(l => l.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
+            return File.ReadAllLines(path).Select(l => l.Split(new[] { '=' }, 2)).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]);
         }
 
+        /// <summary>
+        /// An executable shell script; running it appends "$0 $*" to the marker file.
+        /// </summary>
         public static string Script(string path, string marker, int exitCode = 0)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, $"#!/bin/sh\necho \"$0 $*\" >> '{marker}'\nexit {exitCode}\n");
             System.Diagnostics.Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
             return path;
+        }
+
+        /// <summary>
+        /// Pandoras Box "PB 9" with its client and Widget Designer "WD 6" under root, their exes
+        /// scripts writing to marker; returns the Widget Designer to select.
+        /// </summary>
+        public static WidgetInfo ScriptInstalls(string root, string marker)
+        {
+            Script(Path.Combine(root, "PB 9", "PandorasBox.exe"), marker);
+            Script(Path.Combine(root, "PB 9", "PandorasBoxClient.exe"), marker);
+            var wd = Script(Path.Combine(root, "WD 6", "PB_Widget_Designer.exe"), marker);
+            return new WidgetInfo("WD 6", Path.GetDirectoryName(wd), wd, WdVersion.V6);
         }
     }
 }

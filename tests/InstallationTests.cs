@@ -66,26 +66,35 @@ namespace PBMenu.Tests
         }
 
         [Fact]
-        public void RunPandorasBoxStartsTheShortcutOfTheStoredMode()
+        public void SelectedInstallationsStartThroughTheirShortcuts()
         {
+            using (var root = new TempDir())
             using (var data = new TempDir())
             {
                 var marker = Path.Combine(data.Path, "ran.txt");
-                FakeInstall.Script(Path.Combine(data.Path, "PandorasBox"), marker);
-                FakeInstall.Script(Path.Combine(data.Path, "PandorasBoxClient"), marker);
+                var wd = FakeInstall.ScriptInstalls(root.Path, marker);
                 var config = ConfigProviderTests.Fresh();
-                var util = new PandorasBoxUtil(config, new ShortcutLinkService(), data.Path);
+                var pbUtil = new PandorasBoxUtil(config, new ShortcutLinkService(), data.Path);
+                var wdUtil = new WidgetDesignerUtil(config, new ShortcutLinkService(), data.Path);
+                var run = new RunApplicationService(pbUtil, wdUtil);
+                pbUtil.ReadPandorasBoxInfoFromPath(root.Path);
+                string Ran(System.Func<string> start)
+                {
+                    File.Delete(marker);
+                    Assert.Equal("Success", start());
+                    WaitFor(() => File.Exists(marker));
+                    return File.ReadAllText(marker).Trim();
+                }
 
-                config.SavePandorasBoxInfo("pb.exe", 1, false);
-                util.RunPandorasBox();
-                WaitFor(() => File.Exists(marker));
-                Assert.EndsWith("PandorasBoxClient", File.ReadAllText(marker).Trim());
+                pbUtil.SavePandorasBoxSettings("PB 9", 3, false);
+                Assert.Equal(Path.Combine(root.Path, "PB 9", "PandorasBoxClient.exe"), Ran(run.RunPandorasBox));
+                wdUtil.SaveWidgetDesignerSettings(wd, 2, true, 5, true, false, "/shows/my show.wdp");
+                Assert.Equal(wd.ExePath + " STARTWDF --viewer /shows/my show.wdp", Ran(run.RunWidgetDesigner));
+                pbUtil.SavePandorasBoxSettings("PB 9", 3, true);
+                Assert.Equal(Path.Combine(root.Path, "PB 9", "PandorasBox.exe"), Ran(run.RunPandorasBox));
 
-                File.Delete(marker);
-                config.SavePandorasBoxInfo("pb.exe", 1, true);
-                util.RunPandorasBox();
-                WaitFor(() => File.Exists(marker));
-                Assert.EndsWith("PandorasBox", File.ReadAllText(marker).Trim());
+                wdUtil.SaveWidgetDesignerSettings(new WidgetInfo("None", "", "", WdVersion.None));
+                Assert.Contains("Cannot find the specified file", run.RunWidgetDesigner());
             }
         }
 

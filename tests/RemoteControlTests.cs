@@ -113,8 +113,9 @@ namespace PBMenu.Tests
             using (var remote = new RemoteControl())
             {
                 var marker = Path.Combine(remote.Data.Path, "ran.txt");
-                foreach (var name in new[] { "PandorasBox", "PandorasBoxClient", "WidgetDesigner" })
-                    FakeInstall.Script(Path.Combine(remote.Data.Path, name), marker);
+                var installs = Path.Combine(remote.Data.Path, "installs");
+                var wd = FakeInstall.ScriptInstalls(installs, marker);
+                remote.Startup.PbUtil.ReadPandorasBoxInfoFromPath(installs);
                 var runningClient = Process.Start(CopyOfSleep(remote, "PandorasBoxClient"), "30");
                 var runningWd = Process.Start(CopyOfSleep(remote, "PB_Widget_Designer"), "30");
 
@@ -125,14 +126,15 @@ namespace PBMenu.Tests
                 remote.Send("CloseWidgetDesigner");
                 Assert.True(runningWd.WaitForExit(5000));
 
-                remote.Startup.Config.SavePandorasBoxInfo("/pb/PandorasBox.exe", 1, true);
+                remote.Startup.PbUtil.SavePandorasBoxSettings("PB 9", 1, true);
                 remote.Send("PBStartMaster");
                 InstallationTests.WaitFor(() => File.Exists(marker));
-                remote.Startup.Config.SavePandorasBoxInfo("/pb/PandorasBox.exe", 1, false);
+                remote.Startup.PbUtil.SavePandorasBoxSettings("PB 9", 1, false);
+                remote.Startup.WdUtil.SaveWidgetDesignerSettings(wd, 4);
                 remote.Send("PBStartClientAll");
                 remote.Send("StartWidgetDesigner");
                 InstallationTests.WaitFor(() => File.ReadAllLines(marker).Length == 3);
-                Assert.Equal(new[] { "PandorasBox", "PandorasBoxClient", "WidgetDesigner" }, File.ReadAllLines(marker).Select(l => Path.GetFileName(l.Trim())));
+                Assert.Equal(new[] { "PandorasBox.exe", "PandorasBoxClient.exe", "PB_Widget_Designer.exe STARTWDU" }, File.ReadAllLines(marker).Select(l => Path.GetFileName(l.Trim())));
             }
         }
 

@@ -1,8 +1,10 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using PB_Menu.Util;
 using PB_Menu.ViewModels;
@@ -28,22 +30,17 @@ namespace PBMenu.Tests
         }
 
         [Fact]
-        public void MenuStartsCustomApplicationsAndPandorasBox()
+        public void MenuStartsCustomApplications()
         {
             using (var remote = new RemoteControl())
             {
                 var marker = Path.Combine(remote.Data.Path, "ran.txt");
                 var app = FakeInstall.Script(Path.Combine(remote.Data.Path, "apps", "viewer"), marker);
-                FakeInstall.Script(Path.Combine(remote.Data.Path, "PandorasBox"), marker);
-                remote.Startup.Config.SavePandorasBoxInfo("/pb/PandorasBox.exe", 1, true);
 
-                // Pandoras Box first: its running check lists the processes, which under Mono
-                // fails for one that exits while it is listed.
-                remote.Startup.RunApplicationService.RunPandorasBox();
                 remote.Startup.RunApplicationService.RunCustomApplication(app);
 
-                InstallationTests.WaitFor(() => File.Exists(marker) && File.ReadAllLines(marker).Length == 2);
-                Assert.Equal(new[] { "PandorasBox", "viewer" }, File.ReadAllLines(marker).Select(l => Path.GetFileName(l.Trim())).OrderBy(l => l));
+                InstallationTests.WaitFor(() => File.Exists(marker));
+                Assert.Equal(app, File.ReadAllText(marker).Trim());
             }
         }
 
@@ -83,6 +80,18 @@ namespace PBMenu.Tests
 
                 config.SaveInfoSectionAdapter(2, "");
                 Assert.Equal(new[] { "lo: 127.0.0.1 (connected)" }, info.Adapters);
+            }
+        }
+
+        [Fact]
+        public void StatusProviderReadsTheDrivesItselfWithinItsPeriod()
+        {
+            using (var status = new SystemStatusProvider())
+            using (var arrived = new ManualResetEventSlim())
+            using (status.Drives.Connect().Subscribe(_ => arrived.Set()))
+            {
+                Assert.True(arrived.Wait(SystemStatusProvider.RefreshPeriod + TimeSpan.FromSeconds(2)));
+                Assert.NotEmpty(status.Drives.Items);
             }
         }
     }

@@ -21,6 +21,8 @@ namespace PB_Menu
                 {
                     Left = x;
                     Top = y;
+                    // Above the test-pattern overlay unless that one is topmost.
+                    Activate();
                 },
                 () => new SettingsWindow(startup.Config) { Owner = this }.ShowDialog(),
                 () => Process.Start("taskmgr.exe"));

@@ -115,7 +115,7 @@ namespace PB_Menu
                    ?? new PbHealthItem();
         }
 
-        private string GetDiskInfo() => string.Join("; ", StatusProvider.DiskDrives.Where(d => d.IsReady)
+        private string GetDiskInfo() => string.Join("; ", StatusProvider.Drives.Items.Where(d => d.IsReady).OrderBy(d => d.Index)
             .Select(d => $"{d.DisplayName} {d.FreeSpace / GiB:0.0}/{d.TotalSize / GiB:0.0} GB"));
 
         private static string GetOsVersion()

@@ -5,6 +5,9 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Threading;
 using DynamicData;
 using Sellaza.Core;
 using Sellaza.Core.Models;
@@ -14,11 +17,13 @@ namespace PB_Menu.Util
 {
     /// <summary>
     /// The live state of the machine's network adapters and drives, read by the info section and
-    /// the remote control. UpdateSystemStatus reads them anew.
+    /// the remote control. UpdateSystemStatus reads them anew; the provider does so itself every
+    /// RefreshPeriod until it is disposed.
     /// </summary>
     public class SystemStatusProvider : IDisposable
     {
         private static readonly ILog Log = LogManager.GetLog(typeof(SystemStatusProvider));
+        public static readonly TimeSpan RefreshPeriod = TimeSpan.FromSeconds(3);
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
         private readonly SourceCache<NetworkInfo, string> _adapters = new SourceCache<NetworkInfo, string>(a => a.AdapterName);
         private readonly SourceCache<DriveSizeInfo, string> _drives = new SourceCache<DriveSizeInfo, string>(d => d.DisplayName);
@@ -29,6 +34,9 @@ namespace PB_Menu.Util
             NetworkAdapters = _adapters.AsObservableCache();
             Drives = _drives.AsObservableCache();
             _drives.Connect().Bind(out _diskDrives).Subscribe().DisposeWith(_disposable);
+            // On the creating thread's context (the UI thread in the program), else the pool.
+            Observable.Interval(RefreshPeriod).ObserveOn(new SynchronizationContextScheduler(SynchronizationContext.Current ?? new SynchronizationContext()))
+                .Subscribe(_ => UpdateSystemStatus()).DisposeWith(_disposable);
         }
 
         /// <summary>
@@ -64,7 +72,10 @@ namespace PB_Menu.Util
                         Speed = adapter.Speed
                     };
                 }).ToList();
-                _adapters.Edit(cache => cache.Load(adapters));
+                // Only changed entries are replaced, so readers of the bound lists are not
+                // disturbed by each refresh.
+                _adapters.EditDiff(adapters, (a, b) => (a.Index, a.IsConnected, a.IpAddress, a.SubnetMask, a.GatewayAddress, a.MacAddress, a.Speed)
+                    .Equals((b.Index, b.IsConnected, b.IpAddress, b.SubnetMask, b.GatewayAddress, b.MacAddress, b.Speed)));
             }
             catch (Exception e)
             {
@@ -89,7 +100,7 @@ namespace PB_Menu.Util
                 }
                 return info;
             }).ToList();
-            _drives.Edit(cache => cache.Load(drives));
+            _drives.EditDiff(drives, (a, b) => (a.Index, a.IsReady, a.TotalSize, a.FreeSpace).Equals((b.Index, b.IsReady, b.TotalSize, b.FreeSpace)));
         }
 
         /// <summary>

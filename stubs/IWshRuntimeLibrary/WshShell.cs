@@ -1,9 +1,14 @@
 // Stand-in for the Windows Script Host COM object (IWshRuntimeLibrary.WshShell). Compiled into
 // PB_Menu.Util, beside the project's IWshShortcut. A shortcut is saved as a small text file of
 // "Name=value" lines; creating a shortcut over an existing file reads that file back.
+// It also does the Windows shell's part: the saved file is an executable script that runs the
+// target with its arguments in its working directory, and dir/name links to dir/name.lnk, so
+// starting dir/name runs the target while the shortcut exists and fails once it is deleted.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace IWshRuntimeLibrary
 {
@@ -41,12 +46,23 @@ namespace IWshRuntimeLibrary
         {
             File.WriteAllLines(FullName, new List<string>
             {
+                "#!/bin/sh",
+                "v() { sed -n \"s/^$1=//p\" \"$0\"; }",
+                "cd \"$(v WorkingDirectory)\" 2>/dev/null; eval \"exec \\\"\\$(v TargetPath)\\\" $(v Arguments)\"",
                 nameof(TargetPath) + "=" + TargetPath,
                 nameof(Arguments) + "=" + Arguments,
                 nameof(WorkingDirectory) + "=" + WorkingDirectory,
                 nameof(Description) + "=" + Description,
                 nameof(WindowStyle) + "=" + WindowStyle
             });
+            chmod(FullName, Convert.ToUInt32("755", 8));
+            symlink(Path.GetFileName(FullName), Path.ChangeExtension(FullName, null));
         }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int chmod(string path, uint mode);
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int symlink(string target, string linkPath);
     }
 }

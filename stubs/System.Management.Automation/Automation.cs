@@ -1,7 +1,8 @@
 // Stand-in for the PowerShell host (System.Management.Automation), only what
 // PbInstallHandler.ValidateSignature calls: a pipeline that runs Get-AuthenticodeSignature. A file
-// is Valid only when its Authenticode signature verifies with what the runtime offers (Mono's
-// AuthenticodeDeformatter); every other file is NotSigned.
+// is Valid only when its Authenticode signature is trusted by what the runtime offers (Mono's
+// AuthenticodeDeformatter) and the file still matches its signed hash; a changed signed file is
+// HashMismatch, every other file NotSigned.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -34,12 +35,18 @@ namespace System.Management.Automation
 
         internal static Signature Of(string filePath)
         {
-            var type = Type.GetType("Mono.Security.Authenticode.AuthenticodeDeformatter, Mono.Security");
+            var type = Type.GetType("Mono.Security.Authenticode.AuthenticodeDeformatter, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756");
             if (type == null) return new Signature(SignatureStatus.NotSigned, null);
             try
             {
                 var deformatter = Activator.CreateInstance(type, filePath);
-                if (!(bool)type.GetMethod("IsTrusted").Invoke(deformatter, null))
+                // Reason as read from the file: 0 when it matches its signed hash, 2 when the
+                // content was changed (IsTrusted can still be true then, or overwrite it).
+                var reason = (int)type.GetProperty("Reason").GetValue(deformatter);
+                var trusted = (bool)type.GetMethod("IsTrusted").Invoke(deformatter, null);
+                if (reason == 2)
+                    return new Signature(SignatureStatus.HashMismatch, null);
+                if (!trusted || reason != 0)
                     return new Signature(SignatureStatus.NotSigned, null);
                 var signer = type.GetProperty("SigningCertificate").GetValue(deformatter);
                 var raw = (byte[])signer.GetType().GetProperty("RawData").GetValue(signer);
