@@ -59,10 +59,10 @@ namespace IWshRuntimeLibrary
             symlink(Path.GetFileName(FullName), Path.ChangeExtension(FullName, null));
         }
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern int chmod(string path, uint mode);
 
-        [DllImport("libc", SetLastError = true)]
+        [DllImport("libc")]
         private static extern int symlink(string target, string linkPath);
     }
 }
