@@ -34,12 +34,14 @@ namespace PBMenu.Tests
         }
 
         /// <summary>
-        /// An executable shell script; running it appends "$0 $*" to the marker file.
+        /// An executable shell script; running it appends "$0 $*" to the marker file, then, with
+        /// stayAs, runs that program in its place for 30 s.
         /// </summary>
-        public static string Script(string path, string marker, int exitCode = 0)
+        public static string Script(string path, string marker, int exitCode = 0, string stayAs = null)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, $"#!/bin/sh\necho \"$0 $*\" >> '{marker}'\nexit {exitCode}\n");
+            var stay = stayAs == null ? "" : $"exec '{stayAs}' 30\n";
+            File.WriteAllText(path, $"#!/bin/sh\necho \"$0 $*\" >> '{marker}'\n{stay}exit {exitCode}\n");
             System.Diagnostics.Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
             return path;
         }
@@ -54,6 +56,17 @@ namespace PBMenu.Tests
             Script(Path.Combine(root, "PB 9", "PandorasBoxClient.exe"), marker);
             var wd = Script(Path.Combine(root, "WD 6", "PB_Widget_Designer.exe"), marker);
             return new WidgetInfo("WD 6", Path.GetDirectoryName(wd), wd, WdVersion.V6);
+        }
+
+        /// <summary>
+        /// A copy of sleep at path, so that it runs under that file's name.
+        /// </summary>
+        public static string CopyOfSleep(string path)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy("/bin/sleep", path);
+            System.Diagnostics.Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
+            return path;
         }
     }
 }

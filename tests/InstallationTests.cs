@@ -73,6 +73,8 @@ namespace PBMenu.Tests
             {
                 var marker = Path.Combine(data.Path, "ran.txt");
                 var wd = FakeInstall.ScriptInstalls(root.Path, marker);
+                var client = Path.Combine(root.Path, "PB 9", "PandorasBoxClient");
+                FakeInstall.Script(client + ".exe", marker, stayAs: FakeInstall.CopyOfSleep(client));
                 var config = ConfigProviderTests.Fresh();
                 var pbUtil = new PandorasBoxUtil(config, new ShortcutLinkService(), data.Path);
                 var wdUtil = new WidgetDesignerUtil(config, new ShortcutLinkService(), data.Path);
@@ -88,6 +90,12 @@ namespace PBMenu.Tests
 
                 pbUtil.SavePandorasBoxSettings("PB 9", 3, false);
                 Assert.Equal(Path.Combine(root.Path, "PB 9", "PandorasBoxClient.exe"), Ran(run.RunPandorasBox));
+                WaitFor(pbUtil.IsPbClientRunning);
+                var started = System.Diagnostics.Process.GetProcesses().Single(p => p.ProcessName == "PandorasBoxClient").Id;
+                var shortcut = File.ReadAllText($"/proc/{started}/stat").Split(' ')[3];
+                Assert.Equal("Pandoras Box Client already running.", run.RunPandorasBox());
+                pbUtil.KillPandorasBox();
+                WaitFor(() => !Directory.Exists("/proc/" + shortcut));
                 wdUtil.SaveWidgetDesignerSettings(wd, 2, true, 5, true, false, "/shows/my show.wdp");
                 Assert.Equal(wd.ExePath + " STARTWDF --viewer /shows/my show.wdp", Ran(run.RunWidgetDesigner));
                 pbUtil.SavePandorasBoxSettings("PB 9", 3, true);

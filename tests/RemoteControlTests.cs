@@ -116,8 +116,9 @@ namespace PBMenu.Tests
                 var installs = Path.Combine(remote.Data.Path, "installs");
                 var wd = FakeInstall.ScriptInstalls(installs, marker);
                 remote.Startup.PbUtil.ReadPandorasBoxInfoFromPath(installs);
-                var runningClient = Process.Start(CopyOfSleep(remote, "PandorasBoxClient"), "30");
-                var runningWd = Process.Start(CopyOfSleep(remote, "PB_Widget_Designer"), "30");
+                var running = Path.Combine(remote.Data.Path, "running");
+                var runningClient = Process.Start(FakeInstall.CopyOfSleep(Path.Combine(running, "PandorasBoxClient")), "30");
+                var runningWd = Process.Start(FakeInstall.CopyOfSleep(Path.Combine(running, "PB_Widget_Designer")), "30");
 
                 // One close at a time: under Mono, listing the processes fails for one that exits
                 // meanwhile.
@@ -136,15 +137,6 @@ namespace PBMenu.Tests
                 InstallationTests.WaitFor(() => File.ReadAllLines(marker).Length == 3);
                 Assert.Equal(new[] { "PandorasBox.exe", "PandorasBoxClient.exe", "PB_Widget_Designer.exe STARTWDU" }, File.ReadAllLines(marker).Select(l => Path.GetFileName(l.Trim())));
             }
-        }
-
-        private static string CopyOfSleep(RemoteControl remote, string name)
-        {
-            var path = Path.Combine(remote.Data.Path, "running", name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.Copy("/bin/sleep", path);
-            Process.Start("chmod", $"+x \"{path}\"").WaitForExit();
-            return path;
         }
 
         [Fact]

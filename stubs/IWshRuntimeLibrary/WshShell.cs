@@ -2,8 +2,10 @@
 // PB_Menu.Util, beside the project's IWshShortcut. A shortcut is saved as a small text file of
 // "Name=value" lines; creating a shortcut over an existing file reads that file back.
 // It also does the Windows shell's part: the saved file is an executable script that runs the
-// target with its arguments in its working directory, and dir/name links to dir/name.lnk, so
-// starting dir/name runs the target while the shortcut exists and fails once it is deleted.
+// target with its arguments in its working directory as its own child and stays until the target
+// ends (so the target runs under its own name for every process), and dir/name links to
+// dir/name.lnk, so starting dir/name runs the target while the shortcut exists and fails once it
+// is deleted.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +50,7 @@ namespace IWshRuntimeLibrary
             {
                 "#!/bin/sh",
                 "v() { sed -n \"s/^$1=//p\" \"$0\"; }",
-                "cd \"$(v WorkingDirectory)\" 2>/dev/null; eval \"exec \\\"\\$(v TargetPath)\\\" $(v Arguments)\"",
+                "cd \"$(v WorkingDirectory)\" 2>/dev/null; eval \"\\\"\\$(v TargetPath)\\\" $(v Arguments)\"; exit $?",
                 nameof(TargetPath) + "=" + TargetPath,
                 nameof(Arguments) + "=" + Arguments,
                 nameof(WorkingDirectory) + "=" + WorkingDirectory,
