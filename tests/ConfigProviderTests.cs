@@ -33,12 +33,12 @@ namespace PBMenu.Tests
             config.LastTestPatternID = 4;
             config.EnableTaskbarUponStart = false;
             config.MenuAboveTestPattern = true;
-            config.SaveCustomAppSettings(new CustomAppInfo(0) { Name = "Viewer", Path = "/apps/viewer", Delay = 8 });
+            config.SaveCustomAppSettings(new CustomAppInfo(0) { Name = "Viewer", Path = "/apps/viewer", IconPath = "/apps/viewer.png", Delay = 8 });
 
             var restarted = Restarted();
             Assert.Equal((5901, (byte)4, false, true), (restarted.VncServerPort, restarted.LastTestPatternID, restarted.EnableTaskbarUponStart, restarted.MenuAboveTestPattern));
             var app = restarted.CustomApps.Lookup(0).Value;
-            Assert.Equal(("Viewer", "/apps/viewer", 8), (app.Name, app.Path, app.Delay));
+            Assert.Equal(("Viewer", "/apps/viewer", "/apps/viewer.png", 8), (app.Name, app.Path, app.IconPath, app.Delay));
         }
 
         [Fact]

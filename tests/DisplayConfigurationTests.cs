@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PB_Menu.Util;
@@ -71,7 +72,7 @@ namespace PBMenu.Tests
             Assert.True(Edid.FromHex(edids[0].EdidString).IsCoo);
 
             SetUp("Quadro P4000", new[] { Output(2, 100) });
-            Assert.Equal("Output 2", new DisplayConfigurationService("/nowhere", "/nowhere").GetEdids().Single().CustomName);
+            Assert.Equal("Output 3", new DisplayConfigurationService("/nowhere", "/nowhere").GetEdids().Single().CustomName);
         }
 
         [Fact]
@@ -125,6 +126,14 @@ namespace PBMenu.Tests
                 Assert.Equal("3840x2160 @60.00 (current)", infos[1].EdidConfigs.Single().ToString());
                 Assert.Equal(forced.Edid.ToHex(), infos[1].EdidConfigs[0].EdidString);
                 Assert.Equal(new[] { "-- offline --" }, infos[2].ResConfigs.Select(c => c.ToString()));
+
+                var announced = new List<string>();
+                infos[0].PropertyChanged += (s, e) => announced.Add(e.PropertyName);
+                infos[0].FixEdid = true;
+                Assert.Contains(nameof(DisplayData.AvailableConfigDataArray), announced);
+
+                SetUp("Quadro P4000", new[] { Output(0, 100, connected: false, inUse: false) });
+                Assert.Equal("Not connected. ", service.GetDisplayInfos().Single().HardwareInfoString);
             }
         }
     }

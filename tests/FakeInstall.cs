@@ -1,3 +1,4 @@
+using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
@@ -56,6 +57,45 @@ namespace PBMenu.Tests
             Script(Path.Combine(root, "PB 9", "PandorasBoxClient.exe"), marker);
             var wd = Script(Path.Combine(root, "WD 6", "PB_Widget_Designer.exe"), marker);
             return new WidgetInfo("WD 6", Path.GetDirectoryName(wd), wd, WdVersion.V6);
+        }
+
+        /// <summary>
+        /// The test run's signing root, beside the trust store that is told to trust it: one for
+        /// the run, as the runtime reads that store only once.
+        /// </summary>
+        private static readonly Lazy<string> SigningRoot = new Lazy<string>(() =>
+        {
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "pbmenu-test-root");
+            Directory.CreateDirectory(folder);
+            Run(folder, "makecert", "-r -n \"CN=PB Menu Test Root\" -sv root.pvk root.cer");
+            Run(folder, "certmgr", "-add -c Trust root.cer");
+            return folder;
+        });
+
+        private static void Run(string folder, string tool, string arguments)
+        {
+            var start = new System.Diagnostics.ProcessStartInfo(tool, arguments) { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        /// <summary>
+        /// A small executable at path signed with Mono's tools by a certificate with the given
+        /// subject, issued by the run's trusted root.
+        /// </summary>
+        public static string SignedExe(string path, string subject)
+        {
+            Exe(path, "Setup");
+            var folder = Path.GetDirectoryName(path);
+            var root = Path.Combine(SigningRoot.Value, "root");
+            Run(folder, "makecert", $"-n \"{subject}\" -iv \"{root}.pvk\" -ic \"{root}.cer\" -sv signer.pvk -eku 1.3.6.1.5.5.7.3.3 signer.cer");
+            Run(folder, "cert2spc", "signer.cer signer.spc");
+            Run(folder, "signcode", $"-spc signer.spc -v signer.pvk \"{path}\"");
+            return path;
         }
 
         /// <summary>

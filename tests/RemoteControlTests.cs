@@ -133,6 +133,7 @@ namespace PBMenu.Tests
                 remote.Startup.PbUtil.SavePandorasBoxSettings("PB 9", 1, false);
                 remote.Startup.WdUtil.SaveWidgetDesignerSettings(wd, 4);
                 remote.Send("PBStartClientAll");
+                InstallationTests.WaitFor(() => File.ReadAllLines(marker).Length == 2);
                 remote.Send("StartWidgetDesigner");
                 InstallationTests.WaitFor(() => File.ReadAllLines(marker).Length == 3);
                 Assert.Equal(new[] { "PandorasBox.exe", "PandorasBoxClient.exe", "PB_Widget_Designer.exe STARTWDU" }, File.ReadAllLines(marker).Select(l => Path.GetFileName(l.Trim())));
@@ -170,24 +171,61 @@ namespace PBMenu.Tests
             }
         }
 
-        [Fact]
-        public void UnsignedInstallerIsReceivedThenRefusedAndDeleted()
+        /// <summary>
+        /// Sends the installer for "PB_Installer_V9.exe" (without setting the version), or only its
+        /// first half before ending the transfer, and returns the TCP feedback up to the end.
+        /// </summary>
+        private static string SendInstaller(RemoteControl remote, byte[] installer, bool cutShort = false)
         {
-            using (var remote = new RemoteControl())
             using (var peer = new RemoteControl.TcpPeer())
             {
-                var installer = Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray();
                 WaitPastRequestThrottle();
-                remote.Send("PbAppInstallRequest", "127.0.0.1", peer.Port, "PB_Installer_V9.exe", installer.Length, "true", "true", "PandorasBox", "0", "1", "false");
+                remote.Send("PbAppInstallRequest", "127.0.0.1", peer.Port, "PB_Installer_V9.exe", installer.Length, "true", "false", "PandorasBox", "0", "1", "false");
                 Assert.True(peer.Accepted.Wait(10000));
-                peer.Accepted.Result.GetStream().Write(installer, 0, installer.Length);
-
+                peer.Accepted.Result.GetStream().Write(installer, 0, cutShort ? installer.Length / 2 : installer.Length);
+                if (cutShort) peer.Accepted.Result.Client.Shutdown(SocketShutdown.Send);
                 var feedback = Encoding.ASCII.GetString(peer.ReadUntil("PbInstallationCompleteFeedback"));
-                Assert.Contains($"PbInstallerFeedback,127.0.0.1,PB_Installer_V9.exe,{installer.Length})", feedback);
+                Assert.Contains($"PbInstallerFeedback,127.0.0.1,PB_Installer_V9.exe,{(cutShort ? installer.Length / 2 : installer.Length)})", feedback);
+                InstallationTests.WaitFor(() => !File.Exists(Path.Combine(remote.Content.Path, "Versions", "PB_Installer_V9.exe")));
+                return feedback;
+            }
+        }
+
+        [Fact]
+        public void InstallerSignedByTheVendorIsVerifiedAndRun()
+        {
+            using (var remote = new RemoteControl())
+            using (var files = new TempDir())
+            {
+                var installer = File.ReadAllBytes(FakeInstall.SignedExe(Path.Combine(files.Path, "setup.exe"),
+                    "CN=Zenrolio Digital Systems Canada Inc., O=Zenrolio Digital Systems Canada Inc., L=Kitchener, S=Ontario, C=CA"));
+                var feedback = SendInstaller(remote, installer);
                 Assert.Contains($"PbVerifyInstallerFeedback,127.0.0.1,PB_Installer_V9.exe,{installer.Length})", feedback);
+                Assert.Contains($"PbInstallerReceivedFeedback,127.0.0.1,PB_Installer_V9.exe,{installer.Length})", feedback);
+                Assert.Contains("PbInstallationCompleteFeedback,127.0.0.1,0,", feedback);
+            }
+        }
+
+        /// <summary>
+        /// Unsigned, signed by a company whose name only starts like the vendor's, or ended before
+        /// the whole file arrived (then not verified at all).
+        /// </summary>
+        [Theory]
+        [InlineData(null, false)]
+        [InlineData("CN=Zenrolio Digital Systems Canada Inc. Reseller, O=Zenrolio Digital Systems Canada Inc. Reseller, L=Kitchener, S=Ontario, C=CA", false)]
+        [InlineData(null, true)]
+        public void InstallerNotWhollyReceivedOrNotSignedByTheVendorIsRefusedAndDeleted(string signer, bool cutShort)
+        {
+            using (var remote = new RemoteControl())
+            using (var files = new TempDir())
+            {
+                var installer = signer == null
+                    ? Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray()
+                    : File.ReadAllBytes(FakeInstall.SignedExe(Path.Combine(files.Path, "setup.exe"), signer));
+                var feedback = SendInstaller(remote, installer, cutShort);
+                Assert.Equal(!cutShort, feedback.Contains("PbVerifyInstallerFeedback"));
                 Assert.Contains("PbInstallationCompleteFeedback,127.0.0.1,-100,", feedback);
                 Assert.DoesNotContain("PbInstallerReceivedFeedback", feedback);
-                InstallationTests.WaitFor(() => !File.Exists(Path.Combine(remote.Content.Path, "Versions", "PB_Installer_V9.exe")));
             }
         }
 
@@ -230,6 +268,7 @@ namespace PBMenu.Tests
             using (var remote = new RemoteControl())
             using (var peer = new RemoteControl.TcpPeer())
             using (var unknownPeer = new RemoteControl.TcpPeer())
+            using (var noUninstallerPeer = new RemoteControl.TcpPeer())
             {
                 var previous = Directory.GetCurrentDirectory();
                 Directory.SetCurrentDirectory(remote.Data.Path);
@@ -241,6 +280,11 @@ namespace PBMenu.Tests
 
                     remote.Send("PbAppUninstallRequest", "127.0.0.1", unknownPeer.Port, "PandorasBox", "Pandoras Box 1");
                     Assert.Contains("UninstallRequestReceived,PandorasBox,Pandoras Box 1)", Encoding.ASCII.GetString(unknownPeer.ReadUntil("UninstallRequestReceived")));
+
+                    // Without an uninstaller the request fails, and later requests are still handled.
+                    remote.Data.File("Zenrolio/Pandoras Box 8/PandorasBox.exe");
+                    remote.Send("PbAppUninstallRequest", "127.0.0.1", noUninstallerPeer.Port, "PandorasBox", "Pandoras Box 8");
+                    Assert.EndsWith("UninstallationCompleteFeedback,PandorasBox,Pandoras Box 8,False)", Encoding.ASCII.GetString(noUninstallerPeer.ReadUntil("UninstallationCompleteFeedback")));
 
                     remote.Send("PbAppUninstallRequest", "127.0.0.1", peer.Port, "PandorasBox", "Pandoras Box 9");
                     var feedback = Encoding.ASCII.GetString(peer.ReadUntil("UninstallationCompleteFeedback"));
@@ -277,6 +321,12 @@ namespace PBMenu.Tests
                 }
                 Assert.StartsWith($"(PbRemoting,127.0.0.1,PbSendLogComplete,127.0.0.1,{Path.Combine(folder, "logs")},", text.Substring(zipLength));
                 Assert.NotNull(remote.Receive(r => r.Contains("PbSendLogComplete")));
+
+                // The log shortcut leads to a folder that is gone: nothing to zip, and the requester is told.
+                new ShortcutLinkService().CreateShortCut("Logs", Path.Combine(folder, "logs"), Path.Combine(folder, "moved"), folder, "");
+                WaitPastRequestThrottle();
+                remote.Send("PbLogRequest", "127.0.0.1", peer.Port, "x");
+                Assert.NotNull(remote.Receive(r => r == "(PbRemoting,127.0.0.1,GatherLogCloseConnection,127.0.0.1,Connection Error,1)"));
             }
         }
 

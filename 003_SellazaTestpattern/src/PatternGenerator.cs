@@ -117,7 +117,7 @@ namespace Sellaza.Testpattern
 
             Bitmap image = new Bitmap(Width, Height);
 
-            Graphics g = Graphics.FromImage(image);
+            using Graphics g = Graphics.FromImage(image);
             g.Clear(Color.Black);
 
             foreach (var screen in screens)
@@ -203,7 +203,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateBlack()
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             return b;
         }
@@ -211,7 +211,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateCalibrate()
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.White);
             drawBitmap(g, center25Rect, LogoResources.Pandoras_Box_Logo_RGB_positiv_solid);
             return b;
@@ -220,7 +220,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateColorBars(string[] auxInfo = null)
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             drawColorBars(g);
             drawHeaderTextShadow(g, sixthTopRect, "Color Bars", Brushes.White, Brushes.Black);
@@ -233,7 +233,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateColorGradients(string[] auxInfo = null)
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             drawGrid(g, Pens.White, getBoxSize(3));
             drawColorGradients(g);
@@ -246,7 +246,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateDesktopLogo()
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.FromArgb(255, 30, 30, 30));
             drawBitmap(g, center25Rect, LogoResources.infinity);
             drawOutline(g, Pens.White);
@@ -256,12 +256,13 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateGeometry(string[] auxInfo = null)
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             drawCenterCross(g, Pens.Red);
-            drawDiagonalCross(g, new Pen(Color.White, 2));
-            drawCenterCircles(g, new Pen(Color.White, 2));
-            drawCornerCircles(g, new Pen(Color.White, 2));
+            using var pen = new Pen(Color.White, 2);
+            drawDiagonalCross(g, pen);
+            drawCenterCircles(g, pen);
+            drawCornerCircles(g, pen);
             drawBitmap(g, symbolTopSixRect, LogoResources.infinity_blue_shadow);
             drawHeaderText(g, sixthTopRect, "Geometry", Brushes.White, null);
 			drawFooterText(g, sixthBottomRect, Brushes.White, null, auxInfo, new Rectangle());
@@ -272,7 +273,7 @@ namespace Sellaza.Testpattern
         public Bitmap GenerateGrayscale(string[] auxInfo = null)
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             drawGrayscale(g);
             drawBitmap(g, symbolCenterSixRect, LogoResources.infinity_white_shadow);
@@ -284,7 +285,7 @@ namespace Sellaza.Testpattern
         public Bitmap GeneratePhase(string[] auxInfo = null)
         {
             var b = new Bitmap(m_Width, m_Height);
-            var g = Graphics.FromImage(b);
+            using var g = Graphics.FromImage(b);
             drawBackground(g, Color.Black);
             drawOutline(g, Pens.White);
             var boxSize = getPhaseBoxSize();
@@ -392,14 +393,16 @@ namespace Sellaza.Testpattern
                 // Near-black patches run 56, 48 ... 0 from left to right; the row below runs 199
                 // ... 255 on white. Each patch is inset by 1/64 of the screen on every side.
                 var c = (7 - i) * 8;
-                g.FillRectangle(new SolidBrush(Color.FromArgb(255, c, c, c)), new Rectangle(width * i + bWidth, p3, bBlockWidth, bBlockHeight));
+                using var brush = new SolidBrush(Color.FromArgb(255, c, c, c));
+                g.FillRectangle(brush, new Rectangle(width * i + bWidth, p3, bBlockWidth, bBlockHeight));
             }
 
             g.FillRectangle(Brushes.White, new Rectangle(0, m_Height / 2, m_Width, (m_Height / 6)));
             for (var i = 0; i < 8; i++)
             {
                 var c = 255 - ((7 - i) * 8);
-                g.FillRectangle(new SolidBrush(Color.FromArgb(255, c, c, c)), new Rectangle(width * i + bWidth, p4, bBlockWidth, bBlockHeight));
+                using var brush = new SolidBrush(Color.FromArgb(255, c, c, c));
+                g.FillRectangle(brush, new Rectangle(width * i + bWidth, p4, bBlockWidth, bBlockHeight));
             }
         }
 
@@ -415,10 +418,10 @@ namespace Sellaza.Testpattern
                 // Gradient endpoints sit 1 pixel beyond the filled band so its edge rows don't hit
                 // the repeat of the default tiling wrap mode. The top band's extra row closes the
                 // integer-division gap to the lower band, which is drawn after it.
-                g.FillRectangle(new LinearGradientBrush(new Point(x, p2 - 1), new Point(x, p2 + height + 1), Color.White, c),
-                    new Rectangle(x, p2, width, height + 1));
-                g.FillRectangle(new LinearGradientBrush(new Point(x, p3 - 1), new Point(x, p3 + height + 1), c, Color.Black),
-                    new Rectangle(x, p3, width, height));
+                using var top = new LinearGradientBrush(new Point(x, p2 - 1), new Point(x, p2 + height + 1), Color.White, c);
+                using var bottom = new LinearGradientBrush(new Point(x, p3 - 1), new Point(x, p3 + height + 1), c, Color.Black);
+                g.FillRectangle(top, new Rectangle(x, p2, width, height + 1));
+                g.FillRectangle(bottom, new Rectangle(x, p3, width, height));
                 x += width;
             }
         }
@@ -439,14 +442,16 @@ namespace Sellaza.Testpattern
 
         private void drawGrayscale(Graphics g)
         {
-            g.FillRectangle(new LinearGradientBrush(new Point(0, 0), new Point(m_Width, 0), Color.White, Color.Black), fullRect);
+            using var gradient = new LinearGradientBrush(new Point(0, 0), new Point(m_Width, 0), Color.White, Color.Black);
+            g.FillRectangle(gradient, fullRect);
             var y = m_Height / 6;
             var width = m_Width / 8;
             var height = (m_Height / 3) * 2;
             var x = 0;
             foreach (var gray in grayScaleColors)
             {
-                g.FillRectangle(new SolidBrush(Color.FromArgb(255, gray, gray, gray)), new Rectangle(x * width, y, width, height));
+                using var brush = new SolidBrush(Color.FromArgb(255, gray, gray, gray));
+                g.FillRectangle(brush, new Rectangle(x * width, y, width, height));
                 x++;
             }
         }
@@ -512,7 +517,8 @@ namespace Sellaza.Testpattern
                 var q = (int)Math.Floor(r.Y * qCount);
                 var bm = bitmaps[(p + pCount * q) % bitmaps.Length];
 
-                g.FillRectangle(new TextureBrush(bm, WrapMode.Tile, new Rectangle(0, 0, bm.Width, bm.Height)), r.Rect);
+                using var brush = new TextureBrush(bm, WrapMode.Tile, new Rectangle(0, 0, bm.Width, bm.Height));
+                g.FillRectangle(brush, r.Rect);
             }
         }
 
@@ -581,8 +587,8 @@ namespace Sellaza.Testpattern
             // Text height is 5% of the screen height in pixels, 54 for 1080. Text is centred on
             // the centre of `r` and is not clipped to it.
             var fontSizeF = (float)(m_Height * .05);
-            var font = new Font(FontFamily.GenericSansSerif, fontSizeF, GraphicsUnit.Pixel);
-            var format = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
+            using var font = new Font(FontFamily.GenericSansSerif, fontSizeF, GraphicsUnit.Pixel);
+            using var format = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
             if (bg != null)
             {
                 var textSize = g.MeasureString(text, font, 20000, format);
@@ -597,8 +603,8 @@ namespace Sellaza.Testpattern
         private void drawHeaderTextShadow(Graphics g, Rectangle r, string text, Brush c, Brush bg)
         {
             var fontSizeF = (float)(m_Height * .05);
-            var font = new Font(FontFamily.GenericSansSerif, fontSizeF, GraphicsUnit.Pixel);
-            var format = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
+            using var font = new Font(FontFamily.GenericSansSerif, fontSizeF, GraphicsUnit.Pixel);
+            using var format = new StringFormat() { LineAlignment = StringAlignment.Center, Alignment = StringAlignment.Center };
             if (bg != null)
             {
                // The background brush is drawn as a copy shifted 2 pixels right and down, before
@@ -616,12 +622,13 @@ namespace Sellaza.Testpattern
             try
             {
                 var b = new Bitmap(m_Width, m_Height);
-                var g = Graphics.FromImage(b);
+                using var g = Graphics.FromImage(b);
                 drawBackground(g, Color.Black);
-                drawDiagonalCross(g, new Pen(Color.White, 2));
+                using var pen = new Pen(Color.White, 2);
+                drawDiagonalCross(g, pen);
                 drawGrid(g, Pens.White, getBoxSize(level));
-                drawCenterCircles(g, new Pen(Color.White, 2));
-                drawCornerCircles(g, new Pen(Color.White, 2));
+                drawCenterCircles(g, pen);
+                drawCornerCircles(g, pen);
                 drawBitmap(g, symbolTopSixRect, LogoResources.infinity_blue_shadow);
                 drawHeaderText(g, sixthTopRect, "PixelRaster"+s[level], Brushes.White,Brushes.Black);
                 drawFooterText(g, sixthBottomRect, Brushes.White, Brushes.Black, auxInfo, new Rectangle());

@@ -392,6 +392,7 @@ namespace PB_Menu
                         {
                             CustomApp1Name = app.Name;
                             CustomApp1Path = app.Path;
+                            CustomApp1IconPath = app.IconPath;
                             CustomApp1AutoStartEnabled = app.AutoStart;
                             CustomApp1AutoStartDelay = app.Delay;
 
@@ -434,6 +435,7 @@ namespace PB_Menu
                         {
                             CustomApp2Name = app.Name;
                             CustomApp2Path = app.Path;
+                            CustomApp2IconPath = app.IconPath;
                             CustomApp2AutoStartEnabled = app.AutoStart;
                             CustomApp2AutoStartDelay = app.Delay;
 

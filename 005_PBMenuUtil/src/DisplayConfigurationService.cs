@@ -86,11 +86,11 @@ namespace PB_Menu.Util
                             DisplayConfiguration config = thisArrangement?.Displays.FirstOrDefault(d => d.Display.DisplayId == display.DisplayId);
                             if (config != null)
                             {
-                                // With several GPUs, display Id 0 on the second GPU gives "Output
-                                // 1 on <name> (2)". With one GPU the raw Id is used.
+                                // Outputs are numbered from 1: with several GPUs, display Id 0 on the
+                                // second GPU gives "Output 1 on <name> (2)", with one GPU "Output 1".
                                 string name = Driver.GetPhysicalGpus().Count() > 1 ? 
                                     $"Output {display.Id + 1} on {gpu.GetName()} ({gpuindex})" 
-                                    : $"Output {display.Id}";
+                                    : $"Output {display.Id + 1}";
                                 // Refresh is RefreshRate1K / 10 / 100, e.g. 60000 gives 60.0.
                                 DisplayConfigData data = new DisplayConfigData(config.Width, config.Height, thisArrangement.RefreshRate1K / 10 / 100d, false, name);
                                 data.EdidString = edid.MakeCoo().ToHex();
@@ -314,7 +314,7 @@ namespace PB_Menu.Util
 
             if (!masterGpu)
             {
-                var displays = connectedGpus[0].Displays;
+                var displays = connectedGpus.FirstOrDefault()?.Displays;
             }
             else
             {

@@ -101,8 +101,8 @@ namespace PB_Menu.Util
                 catch (Exception ex)
                 {
                     Log.Error("Can not create Mystique instance from path " + entry + ". Error: " + ex.Message);
-                    // An error ends the whole scan, and entries found earlier stay.
-                    break;
+                    // Only this folder is skipped; the scan goes on with the next one.
+                    continue;
                 }
             }
         }

@@ -106,9 +106,8 @@ namespace PB_Menu.Util
                 catch (Exception ex)
                 {
                     Log.Error("Can not create PB instance from path " + folder + ". Error: " + ex.Message);
-                    // A failure on one folder ends the scan of this root. Entries already added
-                    // stay.
-                    break;
+                    // Only this folder is skipped; the scan goes on with the next one.
+                    continue;
                 }
             }
         }

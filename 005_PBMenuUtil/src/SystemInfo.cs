@@ -25,12 +25,13 @@ namespace PB_Menu.Util
             string os_caption = "";
             string os_arch = "";
             string os_version = "";
-            System.Management.ManagementObjectSearcher searcher =
+            using System.Management.ManagementObjectSearcher searcher =
                 new System.Management.ManagementObjectSearcher("select * from Win32_OperatingSystem");
+            using System.Management.ManagementObjectCollection results = searcher.Get();
 
             // Every property is read on each pass, so if the query returned more than one instance
             // the last one's values would win; Win32_OperatingSystem normally yields a single row.
-            foreach (System.Management.ManagementBaseObject managementObject in searcher.Get())
+            foreach (System.Management.ManagementBaseObject managementObject in results)
             {
                 if (managementObject["Name"] != null)
                 {
@@ -64,8 +65,8 @@ namespace PB_Menu.Util
         public static string GetProcessorInfo()
         {
             string Process = "";
-            // Only processor 0 is read; the key is opened read-only and never disposed here.
-            Microsoft.Win32.RegistryKey Registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            // Only processor 0 is read; the key is opened read-only and disposed on return.
+            using Microsoft.Win32.RegistryKey Registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             // A missing key makes the method return an empty string instead of throwing.
             if (Registry == null)
             {

@@ -109,7 +109,7 @@ namespace PB_Menu.Util
                 catch (Exception e)
                 {
                     Log.Error($"Can not create PB instance from path {subDir}. Error: {e.Message}");
-                    break;
+                    continue;
                 }
             }
         }
@@ -128,9 +128,9 @@ namespace PB_Menu.Util
             {
                 return WdVersion.V6;
             }
-            // The greedy .+ leaves only the last three digits in the group. For example, a name
-            // ending in 2612 yields 612.
-            var match = Regex.Match(path, ".+([0-9]{3,5})$");
+            // The lazy .+? leaves up to five trailing digits in the group. For example, a name
+            // ending in 2612 yields 2612.
+            var match = Regex.Match(path, ".+?([0-9]{3,5})$");
             if (match.Success)
             {
                 if (Convert.ToInt32(match.Groups[1].ToString()) > 2500)
@@ -375,27 +375,33 @@ namespace PB_Menu.Util
                 Log.Error("Requested for deinstallation but does not live here (anymore): " + args[0]);
                 return false;
             }
-            var allPbProcessVersions = Process.GetProcesses()
-                .Where(prc => prc.ProcessName.Contains("PB_Widget_Designer")).Select(x => x.MainModule?.FileVersionInfo.FileVersion);
+            var allPbProcesses = Process.GetProcesses()
+                .Where(prc => prc.ProcessName.Contains("PB_Widget_Designer"));
             // Each part is a single digit. For example, "PB_6.1.2" gives "6.1.2", which is looked
             // for inside running processes' file versions.
             var regexp = new Regex(@"\d\.\d\.\d");
             var match = regexp.Match(args[0]);
             if (match.Success)
             {
-                foreach (var versionString in allPbProcessVersions)
+                foreach (var wdProcess in allPbProcesses)
                 {
-                    if (!string.IsNullOrEmpty(versionString))
+                    // Only the instance of this version is stopped; one whose module can't be read
+                    // (another bitness or user) is skipped.
+                    try
                     {
-                        if (versionString.Contains(match.Value))
+                        var versionString = wdProcess.MainModule?.FileVersionInfo.FileVersion;
+                        if (!string.IsNullOrEmpty(versionString))
                         {
-                            if (IsWidgetDesignerRunning())
+                            if (versionString.Contains(match.Value))
                             {
-                                KillWidgetDesigner();
+                                wdProcess.Kill();
                             }
                         }
                     }
-
+                    catch (Exception e)
+                    {
+                        Log.Trace($"Cannot stop WidgetDesigner. Error: {e.Message}");
+                    }
                 }
             }
             // Selecting "None" deletes the shortcuts, so none is left pointing into the removed
@@ -405,7 +411,7 @@ namespace PB_Menu.Util
                 SaveWidgetDesignerVersion(new WidgetInfo("None", "", "", WdVersion.None));
             }
             // /S runs the uninstaller without its dialogs. runas asks for elevation.
-            var process = Process.Start(new ProcessStartInfo
+            using var process = Process.Start(new ProcessStartInfo
             {
                 FileName = Path.Combine(widgetInfo.FolderPath, "Uninstall.exe"),
                 Verb = "runas",

@@ -88,8 +88,8 @@ namespace PB_Menu.Util.Models
                 {
                     _selectedConfigData = ResConfigs.Length != 0 ? ResConfigs[0] : null;
                 }
-                // Only these two names are announced. Listeners bound to AvailableConfigDataArray
-                // are not told that the list changed.
+                // The list is announced before the selection that points into it.
+                OnPropertyChanged(nameof(AvailableConfigDataArray));
                 OnPropertyChanged(nameof(SelectedConfigData));
                 OnPropertyChanged(nameof(CurrentConfigData));
             }

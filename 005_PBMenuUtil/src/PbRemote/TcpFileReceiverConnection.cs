@@ -61,7 +61,7 @@ namespace PB_Menu.Util.PbRemote
                 }
 
                 var buffer = new byte[8192];
-                var totalReceivedBytes = 0;
+                var totalReceivedBytes = 0L;
                 using (var fs = new FileStream(_fileName, FileMode.OpenOrCreate, FileAccess.Write))
                 {
                     while (_client?.GetStream() is NetworkStream stream &&
@@ -85,7 +85,8 @@ namespace PB_Menu.Util.PbRemote
                     }
                 }
 
-                FileTransferCompleteEvent?.Invoke(this, Status.Success);
+                // A connection closed or cancelled before the whole file arrived is an error.
+                FileTransferCompleteEvent?.Invoke(this, totalReceivedBytes >= _fileSize ? Status.Success : Status.Error);
             }
             catch (Exception ex)
             {

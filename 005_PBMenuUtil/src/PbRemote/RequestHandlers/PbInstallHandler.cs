@@ -9,6 +9,7 @@ using System.Management.Automation.Runspaces;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -96,7 +97,9 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 {
                     if (signature.Status != SignatureStatus.Valid) return false;
 
-                    var certificateSubject = signature.SignerCertificate.Subject;
+                    // One entry per relative name, each compared whole.
+                    var certificateSubject = signature.SignerCertificate.SubjectName
+                        .Decode(X500DistinguishedNameFlags.UseNewLines).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
 
                     var germanCertificate = _zenrolioGermanyCertificate.All((subjectEntry) => certificateSubject.Contains(subjectEntry));
                     var canadianCertificate = _zenrolioCanadaCertificate.All((subjectEntry) => certificateSubject.Contains(subjectEntry));
@@ -438,6 +441,13 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
             string filename = localAddress.ToString() + "-" + name;
 
             string zipFile = GetLogZip(logPath, filename);
+            if (string.IsNullOrEmpty(zipFile))
+            {
+                var closeConnectionMsg =
+                    _messageUtil.GetGatherLogCloseConnectionMessage(remoteIp, localAddress, "Connection Error", 1);
+                _sendPbStatusReply((closeConnectionMsg, localAddress).ToSingleItemEnumerable());
+                return;
+            }
 
             var logFileSize = new FileInfo(zipFile).Length;
 
@@ -1049,6 +1059,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 _fileTransferConnection?.Dispose();
                 _fileTransferConnection = null;
                 Log.Debug("Gather Log Connection close on interrupt");
+                return true;
             }
 
             return false;
@@ -1064,7 +1075,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 return false;
             }
 
-            var tcpFeedbackConn = new TcpClient();
+            using var tcpFeedbackConn = new TcpClient();
             tcpFeedbackConn.Connect(remoteIp, remotePort);
             var msg = _messageUtil.GetUninstallRequestReceivedMessage(localIp, pbApp, version);
             if (tcpFeedbackConn.Connected)
@@ -1089,9 +1100,20 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
 
                     if (versionStrMatch.Success)
                     {
-                        foreach (var versionStr in processes.Where(prc => prc.ProcessName.Contains("PandorasBox"))
-                            .Select(x => x.MainModule?.FileVersionInfo.FileVersion))
+                        foreach (var pbProcess in processes.Where(prc => prc.ProcessName.Contains("PandorasBox")))
                         {
+                            // A process whose module can't be read (another bitness or user) is skipped.
+                            string versionStr;
+                            try
+                            {
+                                versionStr = pbProcess.MainModule?.FileVersionInfo.FileVersion;
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Trace($"Cannot read the version of {pbProcess.ProcessName}. Error: {e.Message}");
+                                continue;
+                            }
+
                             if (!string.IsNullOrEmpty(versionStr) && versionStr.Contains(versionStrMatch.Value))
                             {
                                 // We found a PB client or a PB master or both using the version we are about to delete.
@@ -1127,14 +1149,22 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
 
                     if (versionStrMatch.Success)
                     {
-                        foreach (var versionStr in processes
-                            .Where(prc => prc.ProcessName.Contains("WidgetDesigner"))
-                            .Select(x => x.MainModule?.FileVersionInfo.FileVersion))
+                        foreach (var wdProcess in processes
+                            .Where(prc => prc.ProcessName.Contains("WidgetDesigner")))
                         {
-                            if (!string.IsNullOrEmpty(versionStr) && versionStr.Contains(versionStrMatch.Value) &&
-                                _wdUtil.IsWidgetDesignerRunning())
+                            // Only the instance of this version is stopped; one whose module can't be
+                            // read (another bitness or user) is skipped.
+                            try
                             {
-                                _wdUtil.KillWidgetDesigner();
+                                var versionStr = wdProcess.MainModule?.FileVersionInfo.FileVersion;
+                                if (!string.IsNullOrEmpty(versionStr) && versionStr.Contains(versionStrMatch.Value))
+                                {
+                                    wdProcess.Kill();
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                Log.Trace($"Cannot stop WidgetDesigner. Error: {e.Message}");
                             }
                         }
                     }
@@ -1158,11 +1188,18 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 Verb = "runas",
                 Arguments = "/S _?=" + path
             };
-            var process = new Process {StartInfo = processStartInfo};
-            process.Start();
-            process.WaitForExit();
+            using var process = new Process {StartInfo = processStartInfo};
+            try
+            {
+                process.Start();
+                process.WaitForExit();
 
-            retVal = process.ExitCode == 0;
+                retVal = process.ExitCode == 0;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"Error on uninstallation. Error {ex.Message}");
+            }
 
             if (Directory.Exists(path))
             {

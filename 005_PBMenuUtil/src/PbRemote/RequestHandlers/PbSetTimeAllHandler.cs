@@ -23,7 +23,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
             {
                 case "PBSetTime":
                     SetTime(msg.Arguments);
-                    break;
+                    return true;
                 case "PBSetTimeAll":
                     SetTime(msg.Arguments);
                     return true;
