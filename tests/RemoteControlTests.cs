@@ -182,10 +182,11 @@ namespace PBMenu.Tests
                 WaitPastRequestThrottle();
                 remote.Send("PbAppInstallRequest", "127.0.0.1", peer.Port, "PB_Installer_V9.exe", installer.Length, "true", "false", "PandorasBox", "0", "1", "false");
                 Assert.True(peer.Accepted.Wait(10000));
-                peer.Accepted.Result.GetStream().Write(installer, 0, cutShort ? installer.Length / 2 : installer.Length);
+                var sent = cutShort ? installer.Length / 2 : installer.Length;
+                peer.Accepted.Result.GetStream().Write(installer, 0, sent);
                 if (cutShort) peer.Accepted.Result.Client.Shutdown(SocketShutdown.Send);
                 var feedback = Encoding.ASCII.GetString(peer.ReadUntil("PbInstallationCompleteFeedback"));
-                Assert.Contains($"PbInstallerFeedback,127.0.0.1,PB_Installer_V9.exe,{(cutShort ? installer.Length / 2 : installer.Length)})", feedback);
+                Assert.Contains($"PbInstallerFeedback,127.0.0.1,PB_Installer_V9.exe,{sent})", feedback);
                 InstallationTests.WaitFor(() => !File.Exists(Path.Combine(remote.Content.Path, "Versions", "PB_Installer_V9.exe")));
                 return feedback;
             }
