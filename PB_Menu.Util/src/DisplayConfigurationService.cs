@@ -65,11 +65,11 @@ namespace PB_Menu.Util
             // arrangement; all others are skipped.
             List<DisplayConfigData> edids = new List<DisplayConfigData>();
             DisplayGroup[] arrangements = Driver.GetArrangement();
-            int gpuindex = 0;
+            int gpuIndex = 0;
             foreach (Gpu gpu in Driver.GetPhysicalGpus())
             {
                 // Counted before use, so the index in names is 1-based.
-                gpuindex++;
+                gpuIndex++;
                 foreach (Display display in gpu.GetDisplays())
                 {
                     if (display.IsConnected && display.IsInUse)
@@ -89,7 +89,7 @@ namespace PB_Menu.Util
                                 // Outputs are numbered from 1: with several GPUs, display Id 0 on the
                                 // second GPU gives "Output 1 on <name> (2)", with one GPU "Output 1".
                                 string name = Driver.GetPhysicalGpus().Count() > 1 ? 
-                                    $"Output {display.Id + 1} on {gpu.GetName()} ({gpuindex})" 
+                                    $"Output {display.Id + 1} on {gpu.GetName()} ({gpuIndex})" 
                                     : $"Output {display.Id + 1}";
                                 // Refresh is RefreshRate1K / 10 / 100, e.g. 60000 gives 60.0.
                                 DisplayConfigData data = new DisplayConfigData(config.Width, config.Height, thisArrangement.RefreshRate1K / 10 / 100d, false, name);
@@ -309,17 +309,7 @@ namespace PB_Menu.Util
             var gpus = Driver.GetPhysicalGpus()
                 .Select(g => new { Gpu = g, Displays = g.GetDisplays().ToArray() })
                 .ToArray();
-            var connectedGpus = gpus.Where(x => x.Displays.Count(d => d.IsConnected) > 0).ToArray();
-            var masterGpu = Driver.GetPhysicalGpus().Length > 1;
-
-            if (!masterGpu)
-            {
-                var displays = connectedGpus.FirstOrDefault()?.Displays;
-            }
-            else
-            {
-                var displays = gpus.OrderBy(g => g.Gpu.GetBusId()).SelectMany(g => g.Displays).ToArray();
-            }
+            var multipleGpus = Driver.GetPhysicalGpus().Length > 1;
 
             var busIdDisplayLocationMap = new List<Tuple<int, Display>>();
 
@@ -342,13 +332,13 @@ namespace PB_Menu.Util
 
             // Exact match on the single-GPU name. With more than four locations the fourth entry
             // is removed.
-            if (!masterGpu && GetGpuName().Equals("Quadro RTX 6000") && displayList.Count > 4)
+            if (!multipleGpus && GetGpuName().Equals("Quadro RTX 6000") && displayList.Count > 4)
             {
                 displayList.RemoveAt(3);
             }
 
 
-            int remainingDisplays = masterGpu ? 8 : 4;
+            int remainingDisplays = multipleGpus ? 8 : 4;
             var index = 0;
             foreach (var busDisplays in displayList)
             {
@@ -475,7 +465,7 @@ namespace PB_Menu.Util
             }
             else
             {
-                name = gpus.Length.ToString() + "x " + gpus.First().GetName();
+                name = gpus.Length + "x " + gpus.First().GetName();
             }
 
             return name;

@@ -21,10 +21,10 @@ namespace PB_Menu.Util
 
             // All four fields start empty, so a missing WMI property or an empty result comes back
             // as "" rather than null.
-            string os_name = "";
-            string os_caption = "";
-            string os_arch = "";
-            string os_version = "";
+            string osName = "";
+            string osCaption = "";
+            string osArchitecture = "";
+            string osServicePack = "";
             using System.Management.ManagementObjectSearcher searcher =
                 new System.Management.ManagementObjectSearcher("select * from Win32_OperatingSystem");
             using System.Management.ManagementObjectCollection results = searcher.Get();
@@ -35,26 +35,26 @@ namespace PB_Menu.Util
             {
                 if (managementObject["Name"] != null)
                 {
-                    os_name = managementObject["Name"].ToString();
+                    osName = managementObject["Name"].ToString();
                 }
 
                 if (managementObject["Caption"] != null)
                 {
-                    os_caption = managementObject["Caption"].ToString();
+                    osCaption = managementObject["Caption"].ToString();
                 }
                 if (managementObject["OSArchitecture"] != null)
                 {
-                    os_arch = managementObject["OSArchitecture"].ToString();
+                    osArchitecture = managementObject["OSArchitecture"].ToString();
                 }
-                // CSDVersion stays null when no service pack is installed, leaving os_version
+                // CSDVersion stays null when no service pack is installed, leaving osServicePack
                 // empty.
                 if (managementObject["CSDVersion"] != null)
                 {
-                    os_version = managementObject["CSDVersion"].ToString();
+                    osServicePack = managementObject["CSDVersion"].ToString();
                 }
 
             }
-            return (os_name, os_caption, os_arch, os_version);
+            return (osName, osCaption, osArchitecture, osServicePack);
         }
         /// <summary>
         /// Gets processor information. This method retrieves the processor name from the registry and returns it.
@@ -64,19 +64,19 @@ namespace PB_Menu.Util
         /// </returns>
         public static string GetProcessorInfo()
         {
-            string Process = "";
+            string processorName = "";
             // Only processor 0 is read; the key is opened read-only and disposed on return.
-            using Microsoft.Win32.RegistryKey Registry = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+            using Microsoft.Win32.RegistryKey processorKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Hardware\Description\System\CentralProcessor\0", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
             // A missing key makes the method return an empty string instead of throwing.
-            if (Registry == null)
+            if (processorKey == null)
             {
-                return Process;
+                return processorName;
             }
-            if (Registry.GetValue("ProcessorNameString") != null)
+            if (processorKey.GetValue("ProcessorNameString") != null)
             {
-                Process = Registry.GetValue("ProcessorNameString").ToString();
+                processorName = processorKey.GetValue("ProcessorNameString").ToString();
             }
-            return Process;
+            return processorName;
         }
 
         /// <summary>
@@ -89,8 +89,8 @@ namespace PB_Menu.Util
         {
             // IsInRole checks the current token, so under UAC a non-elevated process run by an
             // administrator returns false.
-            WindowsPrincipal pricipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-            return pricipal.IsInRole(WindowsBuiltInRole.Administrator);
+            WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
+            return principal.IsInRole(WindowsBuiltInRole.Administrator);
         }
     }
 }

@@ -91,18 +91,18 @@ namespace PB_Menu.Util
                 {
                     var fullPathToSubDirectory = Path.GetFullPath(subDir);
                     var fullPathToExecutable = Path.Combine(fullPathToSubDirectory,
-                        $"PB_Widget_Designer.exe");
+                        "PB_Widget_Designer.exe");
                     if (File.Exists(fullPathToExecutable))
                     {
-                        var cvi = FileVersionInfo.GetVersionInfo(fullPathToExecutable);
-                        if (String.Equals(cvi.ProductName, "PB_Widget_Designer", StringComparison.OrdinalIgnoreCase) || String.Equals(cvi.ProductName, "Pandoras Box Widget Designer", StringComparison.OrdinalIgnoreCase))
+                        var versionInfo = FileVersionInfo.GetVersionInfo(fullPathToExecutable);
+                        if (String.Equals(versionInfo.ProductName, "PB_Widget_Designer", StringComparison.OrdinalIgnoreCase) || String.Equals(versionInfo.ProductName, "Pandoras Box Widget Designer", StringComparison.OrdinalIgnoreCase))
                         {
                             // The folder name becomes VersionName, which UninstallWd matches
                             // against its argument.
                             var name = Path.GetFileName(fullPathToSubDirectory);
                             var version = GetVersion(fullPathToSubDirectory);
-                            var p = new WidgetInfo(name, fullPathToSubDirectory, fullPathToExecutable, version);
-                            WdInstallationInfo[fullPathToExecutable] = p;
+                            var widgetInfo = new WidgetInfo(name, fullPathToSubDirectory, fullPathToExecutable, version);
+                            WdInstallationInfo[fullPathToExecutable] = widgetInfo;
                         }
                     }
                 }
@@ -260,8 +260,8 @@ namespace PB_Menu.Util
             }
             try
             {
-                var eee = widgetInfo.VersionName.Equals("None") ? DeleteLink() : CreateLink(widgetInfo, mode, isViewerMode, projectPath);
-                if (!eee)
+                var success = widgetInfo.VersionName.Equals("None") ? DeleteLink() : CreateLink(widgetInfo, mode, isViewerMode, projectPath);
+                if (!success)
                 {
                     MessageBox.Show("Cannot save the change.");
                     return;
@@ -375,7 +375,7 @@ namespace PB_Menu.Util
                 Log.Error("Requested for deinstallation but does not live here (anymore): " + args[0]);
                 return false;
             }
-            var allPbProcesses = Process.GetProcesses()
+            var wdProcesses = Process.GetProcesses()
                 .Where(prc => prc.ProcessName.Contains("PB_Widget_Designer"));
             // Each part is a single digit. For example, "PB_6.1.2" gives "6.1.2", which is looked
             // for inside running processes' file versions.
@@ -383,7 +383,7 @@ namespace PB_Menu.Util
             var match = regexp.Match(args[0]);
             if (match.Success)
             {
-                foreach (var wdProcess in allPbProcesses)
+                foreach (var wdProcess in wdProcesses)
                 {
                     // Only the instance of this version is stopped; one whose module can't be read
                     // (another bitness or user) is skipped.

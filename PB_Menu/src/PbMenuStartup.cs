@@ -77,7 +77,7 @@ namespace PB_Menu
 
         public void Start()
         {
-            _healthUtil.StartPbRemotingService();
+            _healthUtil.StartPbHealthService();
             RemotingService.StartPbRemotingService();
         }
 

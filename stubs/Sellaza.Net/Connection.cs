@@ -43,15 +43,6 @@ namespace Sellaza.Net
 
         public event EventHandler<NetEvent> NetEvent;
 
-        public Connection()
-        {
-        }
-
-        public Connection(Func<CancellationToken, Task<IClientWrapper>> connect)
-        {
-            _connect = connect;
-        }
-
         public void SetConnection(Func<CancellationToken, Task<IClientWrapper>> connect)
         {
             _connect = connect;

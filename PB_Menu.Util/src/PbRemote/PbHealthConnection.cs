@@ -17,7 +17,7 @@ namespace PB_Menu.Util.PbRemote
     public class PbHealthConnection : IDisposable
     {
         private readonly int _localPort;
-        private readonly Connection _connection = new Connection(default(Func<CancellationToken, Task<IClientWrapper>>));
+        private readonly Connection _connection = new Connection();
 
         private static readonly ILog _log = LogManager.GetLog(typeof(PbHealthConnection));
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
@@ -50,7 +50,7 @@ namespace PB_Menu.Util.PbRemote
                         Array.Copy(d.Bytes, 26, gpuMemBytes, 0, 4);
                         var windowed = (d.Bytes[30] & 0xFF) == 0;
                         Array.Reverse(ipBytes);
-                        var bits = $"{ipBytes[0]}.{ipBytes[1]}.{ipBytes[2]}.{ipBytes[3]}";
+                        var ip = $"{ipBytes[0]}.{ipBytes[1]}.{ipBytes[2]}.{ipBytes[3]}";
                         int gpuMemory = 0;
                         int systemMemory = 0;
                         int fps = 0;
@@ -73,7 +73,7 @@ namespace PB_Menu.Util.PbRemote
                         }
 
 
-                        return new PbHealthItem(bits, fps, systemMemory, gpuMemory, windowed, DateTime.Now);
+                        return new PbHealthItem(ip, fps, systemMemory, gpuMemory, windowed, DateTime.Now);
                     }
                     catch (Exception e)
                     {

@@ -24,16 +24,16 @@ namespace PB_Menu.Util.PbRemote
             _pbHealthItemDictionary = pbHealthItemDictionary;
         }
 
-        public void StartPbRemotingService()
+        public void StartPbHealthService()
         {
             // Binds local port 8992. The group endpoint carries port 0.
             _conn = new PbHealthConnection(_remote, PB_HEALTH_PORT);
-            _conn.PbHealthMessageObservable.WhereNotNull().Subscribe(HandlePbRemoteMessage).DisposeWith(_disposable);
+            _conn.PbHealthMessageObservable.WhereNotNull().Subscribe(HandlePbHealthMessage).DisposeWith(_disposable);
             _conn.Connect();
             
         }
 
-        public void HandlePbRemoteMessage(PbHealthItem item)
+        public void HandlePbHealthMessage(PbHealthItem item)
         {
             // IP is built from four byte values, so Parse accepts it.
             _pbHealthItemDictionary[IPAddress.Parse(item.IP)] = item;

@@ -20,14 +20,14 @@ namespace PB_Menu.Util.PbRemote
         private readonly IPEndPoint _remote = new IPEndPoint(IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["PbRemotingGroup"] ?? "239.0.0.12"), 49998);
         private readonly List<PbRemotingConnection> _connections = new List<PbRemotingConnection>();
 
-        private readonly System.Func<IEnumerable<NetworkInfo>> _getAdapters;
-        private readonly System.Func<IPAddress, IPAddress, bool> _checkIfMyIp;
+        private readonly Func<IEnumerable<NetworkInfo>> _getAdapters;
+        private readonly Func<IPAddress, IPAddress, bool> _checkIfMyIp;
 
         private CompositeDisposable _disposable = new CompositeDisposable();
 
         public PbRemotingService(List<IPbRemotingCommandHandler> handlers,
-            System.Func<IEnumerable<NetworkInfo>> getAdapters,
-            System.Func<IPAddress, IPAddress, bool> checkIfMyIp)
+            Func<IEnumerable<NetworkInfo>> getAdapters,
+            Func<IPAddress, IPAddress, bool> checkIfMyIp)
         {
             _handlers = handlers;
             _getAdapters = getAdapters;

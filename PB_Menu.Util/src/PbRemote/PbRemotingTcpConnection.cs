@@ -88,11 +88,11 @@ namespace PB_Menu.Util.PbRemote
                             {
                                 using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                                 {
-                                    var dummyCount = 0;
+                                    var chunkNumber = 0;
                                     foreach (var t in _bytesList)
                                     {
-                                        dummyCount++;
-                                        Log.Info($"{dummyCount} : {t.Length.ToString()}");
+                                        chunkNumber++;
+                                        Log.Info($"{chunkNumber} : {t.Length}");
                                         stream.Write(t, 0, t.Length);
                                     }
                                 }

@@ -133,8 +133,7 @@ namespace PB_Menu.Util.PbRemote
 
         public void SendStatusReply() 
         {
-            var r = GeneratePbStatusMessage();
-            _sendReplyCallback(r);
+            _sendReplyCallback(GeneratePbStatusMessage());
         }
 
         private int GetWindowsScaling() 
@@ -142,11 +141,11 @@ namespace PB_Menu.Util.PbRemote
             return 100 * Screen.PrimaryScreen.WorkingArea.Width / Screen.PrimaryScreen.Bounds.Width;
         }
 
-        private IEnumerable<(string message, IPAddress ipAddress)>  GeneratePbStatusMessage(int flag = 0)
+        private IEnumerable<(string message, IPAddress ipAddress)>  GeneratePbStatusMessage()
         {
             try
             {
-                var pcName = System.Environment.MachineName;
+                var pcName = Environment.MachineName;
 
                 var gpuName = _getGpuName();
                 var gpuDriverVersion = _getGraphicsCardDriverVersion();
@@ -184,12 +183,12 @@ namespace PB_Menu.Util.PbRemote
                 }
 
                 var healthInfo = _getPbHealthInfo();
-                var is_windowed = healthInfo.IsWindowed;
+                var isWindowed = healthInfo.IsWindowed;
                 var fps = healthInfo.FPS;
 
                 if (!string.IsNullOrEmpty(pbMode))
                 {
-                    if (is_windowed)
+                    if (isWindowed)
                     {
                         pbStatus = $"{pbMode} Windowed";
                     }
@@ -206,7 +205,7 @@ namespace PB_Menu.Util.PbRemote
             
                 foreach (var networkInfo in networkInfos)
                 {
-                    var ipAddress = (networkInfo.IpAddress);
+                    var ipAddress = networkInfo.IpAddress;
                     var subnet = networkInfo.SubnetMask?.ToString();
                     var gw = networkInfo.GatewayAddress;
                     var macAddress = networkInfo.MacAddress;

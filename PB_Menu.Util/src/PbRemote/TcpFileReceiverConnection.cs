@@ -76,9 +76,9 @@ namespace PB_Menu.Util.PbRemote
 
                         fs.Write(buffer, 0, readBytes);
                         totalReceivedBytes += readBytes;
-                        var fName = Path.GetFileName(_fileName);
+                        var installerFileName = Path.GetFileName(_fileName);
                         var pbDeviceDetailsReplyMessage =
-                            _pbRemoteMessageUtil.GetPbInstallerFeedbackMessage(_remoteEp.Address, _localEp.Address, fName, totalReceivedBytes);
+                            _pbRemoteMessageUtil.GetPbInstallerFeedbackMessage(_remoteEp.Address, _localEp.Address, installerFileName, totalReceivedBytes);
                         Send(pbDeviceDetailsReplyMessage);
                         if (totalReceivedBytes >= _fileSize)
                             break;

@@ -157,7 +157,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 _fileReceiverConnection = new TcpFileReceiverConnection(new IPEndPoint(remoteIp, remotePort),
                     new IPEndPoint(localAddress, 0), _installerPath, fileSize);
                 _fileReceiverConnection.FileTransferCompleteEvent +=
-                    new TcpFileReceiverConnection.FileTransferCompleteEventHandler((s, e) =>
+                    (s, e) =>
                     {
                         if (s == null) return;
 
@@ -317,7 +317,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                         replyMessage = _messageUtil.GetPbInstallationCompleteFeedbackMessage(remoteIp, localAddress,
                             exitCode, _installerPath, fileSize);
                         FinishInstallerReceiverConnection(s, replyMessage);
-                    });
+                    };
             }
             catch (Exception e)
             {
@@ -438,7 +438,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
 
             var name = Path.GetFileName(Directory.GetParent(logPath)?.FullName);
 
-            string filename = localAddress.ToString() + "-" + name;
+            string filename = localAddress + "-" + name;
 
             string zipFile = GetLogZip(logPath, filename);
             if (string.IsNullOrEmpty(zipFile))
@@ -472,7 +472,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 _fileTransferConnection =
                     new TcpFileTransferConnection(remoteEp, new IPEndPoint(localAddress, 0), zipFile);
                 _fileTransferConnection.FileTransferCompleteEvent +=
-                    new TcpFileTransferConnection.FileTransferCompleteDelegate((conn, ep, status) =>
+                    (conn, ep, status) =>
                     {
                         Log.Debug("Log Transfer " + status + ".");
                         var statusMessage = status.Equals("Error") ? _messageUtil.GetGatherLogCloseConnectionMessage(remoteIp, localAddress, "Connection Error", 1) : _messageUtil.GetPbSendLogCompleteMessage(remoteEp.Address, localAddress, logPath, logFileSize);
@@ -483,7 +483,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                         conn.Disconnect();
                         conn.Dispose();
                         _fileTransferConnection = null;
-                    });
+                    };
                 _fileTransferConnection.Connect();
             }
             catch (Exception e)
@@ -502,8 +502,8 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
         {
 
             var shell = new IWshRuntimeLibrary.WshShell();
-            var scut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(filePath);
-            return scut.TargetPath;
+            var shortcut = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(filePath);
+            return shortcut.TargetPath;
 
         }
 
@@ -608,15 +608,15 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 return;
             }
 
-            var kpItem = _wdUtil.WdInstallationInfo.Values.FirstOrDefault(x => x.VersionName.Equals(versionName));
+            var widgetInfo = _wdUtil.WdInstallationInfo.Values.FirstOrDefault(x => x.VersionName.Equals(versionName));
 
-            if (kpItem == null)
+            if (widgetInfo == null)
             {
                 Log.Info("Failed to set Pandoras Box version " + versionName + ". ");
                 return;
             }
 
-            _wdUtil.SaveWidgetDesignerSettings(kpItem, mode, autoStart, delay, false, false, "");
+            _wdUtil.SaveWidgetDesignerSettings(widgetInfo, mode, autoStart, delay, false, false, "");
         }
 
         private bool SetWidgetDesignerVersion(string versionName)
@@ -629,15 +629,15 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 return true;
             }
 
-            var kpItem = _wdUtil.WdInstallationInfo.Values.FirstOrDefault(x => x.VersionName.Equals(versionName));
+            var widgetInfo = _wdUtil.WdInstallationInfo.Values.FirstOrDefault(x => x.VersionName.Equals(versionName));
 
-            if (kpItem == null)
+            if (widgetInfo == null)
             {
                 Log.Info("Failed to set Widget Designer version " + versionName + ". ");
                 return false;
             }
 
-            _wdUtil.SaveWidgetDesignerVersion(kpItem);
+            _wdUtil.SaveWidgetDesignerVersion(widgetInfo);
             return true;
         }
 
@@ -802,28 +802,28 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                     Log.Error(msg.Command + " : Arguments type error (FileSize)");
                     return true;
                 }
-                if (!int.TryParse(msg.Arguments[2], out var delay))
+                if (!int.TryParse(msg.Arguments[2], out var domain))
                 {
                     Log.Error(msg.Command + " : Arguments type error (FileSize)");
                     return true;
                 }
-                if (!int.TryParse(msg.Arguments[3], out var runLevel))
+                if (!int.TryParse(msg.Arguments[3], out var delay))
                 {
                     Log.Error(msg.Command + " : Arguments type error (FileSize)");
                     return true;
                 }
-                if (!bool.TryParse(msg.Arguments[4], out var delayLproc))
+                if (!bool.TryParse(msg.Arguments[4], out var autoStart))
                 {
                     Log.Error(msg.Command + " : Arguments type error (deleteInstaller)");
                     return true;
                 }
-                if (!bool.TryParse(msg.Arguments[5], out var showSetup))
+                if (!bool.TryParse(msg.Arguments[5], out var checkProcess))
                 {
                     Log.Error(msg.Command + " : Arguments type error (deleteInstaller)");
                     return true;
                 }
 
-                _pbUtil.SavePandorasBoxSettings(msg.Arguments[0], delay, mode == 0, delayLproc, runLevel, showSetup);
+                _pbUtil.SavePandorasBoxSettings(msg.Arguments[0], domain, mode == 0, autoStart, delay, checkProcess);
                 return true;
             }
 
@@ -1082,7 +1082,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 tcpFeedbackConn.Client.Send(Encoding.ASCII.GetBytes(msg));
 
 
-            var retVal = false;
+            var success = false;
             var processes = Process.GetProcesses();
             var regex = new Regex(@"\d\.\d\.\d");
             var versionStrMatch = regex.Match(version);
@@ -1194,7 +1194,7 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 process.Start();
                 process.WaitForExit();
 
-                retVal = process.ExitCode == 0;
+                success = process.ExitCode == 0;
             }
             catch (Exception ex)
             {
@@ -1206,13 +1206,13 @@ namespace PB_Menu.Util.PbRemote.RequestHandlers
                 Directory.Delete(path, true);
             }
 
-            msg = _messageUtil.GetUninstallationCompleteFeedbackMessage(localIp, pbApp, version, retVal);
+            msg = _messageUtil.GetUninstallationCompleteFeedbackMessage(localIp, pbApp, version, success);
             if (tcpFeedbackConn.Connected)
                 tcpFeedbackConn.Client.Send(Encoding.ASCII.GetBytes(msg));
 
             tcpFeedbackConn.Close();
             tcpFeedbackConn?.Dispose();
-            return retVal;
+            return success;
         }
     }
 }
