@@ -3,7 +3,7 @@ namespace PB_Menu
     internal static class Defaults
     {
         // Find Windows Taskbar handles.
-        internal const string TaskbarClass1Name    = "Shell_TrayWnd";
+        internal const string TaskbarClassName     = "Shell_TrayWnd";
         internal const string TaskbarClassSubName  = "Shell_SecondaryTrayWnd";
         internal const string StartButtonClassName = "Button";
         /// <summary>

@@ -111,7 +111,7 @@ namespace PB_Menu
         {
             // The constructor's default name and delay are overwritten here; only the index comes
             // from it.
-            var appInfo1 = new CustomAppInfo(0)
+            var appInfo1 = new CustomAppInfo((int)CustomApp.App1)
             {
                 Name = CustomApp1Name,
                 Path = CustomApp1Path,
@@ -120,7 +120,7 @@ namespace PB_Menu
                 Delay = CustomApp1AutoStartDelay
             };
 
-            var appInfo2 = new CustomAppInfo(1)
+            var appInfo2 = new CustomAppInfo((int)CustomApp.App2)
             {
                 Name = CustomApp2Name,
                 Path = CustomApp2Path,
@@ -129,7 +129,7 @@ namespace PB_Menu
                 Delay = CustomApp2AutoStartDelay
             };
 
-            var appInfo3 = new CustomAppInfo(2)
+            var appInfo3 = new CustomAppInfo((int)CustomApp.App3)
             {
                 Name = CustomApp3Name,
                 Path = CustomApp3Path,
@@ -138,7 +138,7 @@ namespace PB_Menu
                 Delay = CustomApp3AutoStartDelay
             };
 
-            var appInfo4 = new CustomAppInfo(3)
+            var appInfo4 = new CustomAppInfo((int)CustomApp.App4)
             {
                 Name = CustomApp4Name,
                 Path = CustomApp4Path,
@@ -147,7 +147,7 @@ namespace PB_Menu
                 Delay = CustomApp4AutoStartDelay
             };
 
-            var appInfo5 = new CustomAppInfo(4)
+            var appInfo5 = new CustomAppInfo((int)CustomApp.App5)
             {
                 Name = CustomApp5Name,
                 Path = CustomApp5Path,
@@ -176,8 +176,8 @@ namespace PB_Menu
             CustomApp1AutoStartEnabled = CustomApp2AutoStartEnabled;
             CustomApp1AutoStartDelay = CustomApp2AutoStartDelay;
 
-            UpdateCustomAppByIndex(0);
-            UpdateCustomAppByIndex(1);
+            UpdateCustomAppByIndex((int)CustomApp.App1);
+            UpdateCustomAppByIndex((int)CustomApp.App2);
         }
 
         /// <summary>
@@ -191,8 +191,8 @@ namespace PB_Menu
             CustomApp2AutoStartEnabled = CustomApp3AutoStartEnabled;
             CustomApp2AutoStartDelay = CustomApp3AutoStartDelay;
 
-            UpdateCustomAppByIndex(1);
-            UpdateCustomAppByIndex(2);
+            UpdateCustomAppByIndex((int)CustomApp.App2);
+            UpdateCustomAppByIndex((int)CustomApp.App3);
         }
 
         /// <summary>
@@ -206,8 +206,8 @@ namespace PB_Menu
             CustomApp3AutoStartEnabled = CustomApp4AutoStartEnabled;
             CustomApp3AutoStartDelay = CustomApp4AutoStartDelay;
 
-            UpdateCustomAppByIndex(2);
-            UpdateCustomAppByIndex(3);
+            UpdateCustomAppByIndex((int)CustomApp.App3);
+            UpdateCustomAppByIndex((int)CustomApp.App4);
         }
 
         /// <summary>
@@ -221,8 +221,8 @@ namespace PB_Menu
             CustomApp4AutoStartEnabled = CustomApp5AutoStartEnabled;
             CustomApp4AutoStartDelay = CustomApp5AutoStartDelay;
 
-            UpdateCustomAppByIndex(3);
-            UpdateCustomAppByIndex(4);
+            UpdateCustomAppByIndex((int)CustomApp.App4);
+            UpdateCustomAppByIndex((int)CustomApp.App5);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace PB_Menu
             CustomApp5AutoStartEnabled = app.AutoStart;
             CustomApp5AutoStartDelay = app.Delay;
 
-            UpdateCustomAppByIndex(4);
+            UpdateCustomAppByIndex((int)CustomApp.App5);
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace PB_Menu
             CustomApp4AutoStartEnabled = app.AutoStart;
             CustomApp4AutoStartDelay = app.Delay;
 
-            UpdateCustomAppByIndex(3);
+            UpdateCustomAppByIndex((int)CustomApp.App4);
         }
 
         // Custom App - Settings
@@ -262,23 +262,23 @@ namespace PB_Menu
             // though the refresh below still runs.
             switch (index)
             {
-                case 0:
+                case (int)CustomApp.App1:
                     CustomApp1Name = name;
                     break;
 
-                case 1:
+                case (int)CustomApp.App2:
                     CustomApp2Name = name;
                     break;
 
-                case 2:
+                case (int)CustomApp.App3:
                     CustomApp3Name = name;
                     break;
 
-                case 3:
+                case (int)CustomApp.App4:
                     CustomApp4Name = name;
                     break;
 
-                case 4:
+                case (int)CustomApp.App5:
                     CustomApp5Name = name;
                     break;
             }
@@ -292,23 +292,23 @@ namespace PB_Menu
             // Uses the same slot mapping as SaveCustomAppName.
             switch (index)
             {
-                case 0:
+                case (int)CustomApp.App1:
                     CustomApp1IconPath = path;
                     break;
 
-                case 1:
+                case (int)CustomApp.App2:
                     CustomApp2IconPath = path;
                     break;
 
-                case 2:
+                case (int)CustomApp.App3:
                     CustomApp3IconPath = path;
                     break;
 
-                case 3:
+                case (int)CustomApp.App4:
                     CustomApp4IconPath = path;
                     break;
 
-                case 4:
+                case (int)CustomApp.App5:
                     CustomApp5IconPath = path;
                     break;
             }
@@ -320,23 +320,23 @@ namespace PB_Menu
         {
             switch (index)
             {
-                case 0:
+                case (int)CustomApp.App1:
                     CustomApp1AutoStartEnabled = isEnabled;
                     break;
 
-                case 1:
+                case (int)CustomApp.App2:
                     CustomApp2AutoStartEnabled = isEnabled;
                     break;
 
-                case 2:
+                case (int)CustomApp.App3:
                     CustomApp3AutoStartEnabled = isEnabled;
                     break;
 
-                case 3:
+                case (int)CustomApp.App4:
                     CustomApp4AutoStartEnabled = isEnabled;
                     break;
 
-                case 4:
+                case (int)CustomApp.App5:
                     CustomApp5AutoStartEnabled = isEnabled;
                     break;
             }
@@ -348,23 +348,23 @@ namespace PB_Menu
         {
             switch (index)
             {
-                case 0:
+                case (int)CustomApp.App1:
                     CustomApp1AutoStartDelay = delay;
                     break;
 
-                case 1:
+                case (int)CustomApp.App2:
                     CustomApp2AutoStartDelay = delay;
                     break;
 
-                case 2:
+                case (int)CustomApp.App3:
                     CustomApp3AutoStartDelay = delay;
                     break;
 
-                case 3:
+                case (int)CustomApp.App4:
                     CustomApp4AutoStartDelay = delay;
                     break;
 
-                case 4:
+                case (int)CustomApp.App5:
                     CustomApp5AutoStartDelay = delay;
                     break;
             }
@@ -387,7 +387,7 @@ namespace PB_Menu
                 switch (app.Index)
                 {
                     // It's App 1.
-                    case 0:
+                    case (int)CustomApp.App1:
                         if (isValid)
                         {
                             CustomApp1Name = app.Name;
@@ -430,7 +430,7 @@ namespace PB_Menu
                         break;
 
                     // It's App 2.
-                    case 1:
+                    case (int)CustomApp.App2:
                         if (isValid)
                         {
                             CustomApp2Name = app.Name;
@@ -467,7 +467,7 @@ namespace PB_Menu
                         break;
 
                     // It's App 3.
-                    case 2:
+                    case (int)CustomApp.App3:
                         if (isValid)
                         {
                             CustomApp3Name = app.Name;
@@ -502,7 +502,7 @@ namespace PB_Menu
                         break;
 
                     // It's App 4.
-                    case 3:
+                    case (int)CustomApp.App4:
                         if (isValid)
                         {
                             CustomApp4Name = app.Name;
@@ -535,7 +535,7 @@ namespace PB_Menu
                         break;
 
                     // It's App 5.
-                    case 4:
+                    case (int)CustomApp.App5:
                         // The last slot has nothing after it, so it is written directly, valid or
                         // not.
                         UpdateCustomApp5(app);

@@ -23,7 +23,7 @@ namespace PB_Menu.Util
         [DllImport("user32.dll")]
         private static extern bool IsWindowVisible(IntPtr window);
 
-        public bool IsTaskBarVisible => IsWindowVisible(FindWindow(Defaults.TaskbarClass1Name, null));
+        public bool IsTaskBarVisible => IsWindowVisible(FindWindow(Defaults.TaskbarClassName, null));
 
         public void ShowTaskBar() => SetVisible(SwShow);
 
@@ -31,7 +31,7 @@ namespace PB_Menu.Util
 
         private static void SetVisible(int command)
         {
-            ShowWindow(FindWindow(Defaults.TaskbarClass1Name, null), command);
+            ShowWindow(FindWindow(Defaults.TaskbarClassName, null), command);
             // One secondary taskbar per further screen.
             var secondary = IntPtr.Zero;
             while ((secondary = FindWindowEx(IntPtr.Zero, secondary, Defaults.TaskbarClassSubName, null)) != IntPtr.Zero)

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using DynamicData;
+using static PB_Menu.Defaults;
 
 namespace PB_Menu.ViewModels
 {
@@ -215,9 +216,9 @@ namespace PB_Menu.ViewModels
                             // clearing it.
                             switch(change.Current.Index)
                             {
-                                case 0:
+                                case (int)CustomApp.App1:
                                     if(null == CustomApp1)
-                                        CustomApp1 = new CustomAppControlUnitViewModel(0, change.Current , null , null);
+                                        CustomApp1 = new CustomAppControlUnitViewModel((int)CustomApp.App1, change.Current , null , null);
                                     else
                                     {
                                         CustomApp1.AppName = change.Current.Name;
@@ -228,9 +229,9 @@ namespace PB_Menu.ViewModels
                                     }
                                         
                                     break;                                      
-                                case 1: 
+                                case (int)CustomApp.App2: 
                                     if (null == CustomApp2)
-                                        CustomApp2 = new CustomAppControlUnitViewModel(1, change.Current, null, null);
+                                        CustomApp2 = new CustomAppControlUnitViewModel((int)CustomApp.App2, change.Current, null, null);
                                     else
                                     {
                                         CustomApp2.AppName = change.Current.Name;
@@ -240,9 +241,9 @@ namespace PB_Menu.ViewModels
                                         CustomApp2.IconPath= change.Current.IconPath;
                                     }
                                     break;                                
-                                case 2:
+                                case (int)CustomApp.App3:
                                     if (null == CustomApp3)
-                                        CustomApp3 = new CustomAppControlUnitViewModel(2, change.Current, null, null);
+                                        CustomApp3 = new CustomAppControlUnitViewModel((int)CustomApp.App3, change.Current, null, null);
                                     else
                                     {
                                         CustomApp3.AppName = change.Current.Name;
@@ -252,9 +253,9 @@ namespace PB_Menu.ViewModels
                                         CustomApp3.IconPath= change.Current.IconPath;
                                     }
                                     break;                                
-                                case 3:
+                                case (int)CustomApp.App4:
                                     if (null == CustomApp4)
-                                        CustomApp4 = new CustomAppControlUnitViewModel(3, change.Current, null, null);
+                                        CustomApp4 = new CustomAppControlUnitViewModel((int)CustomApp.App4, change.Current, null, null);
                                     else
                                     {
                                         CustomApp4.AppName = change.Current.Name;
@@ -264,9 +265,9 @@ namespace PB_Menu.ViewModels
                                         CustomApp4.IconPath= change.Current.IconPath;
                                     }
                                     break;                                
-                                case 4:
+                                case (int)CustomApp.App5:
                                     if (null == CustomApp5)
-                                        CustomApp5 = new CustomAppControlUnitViewModel(4, change.Current, null, null);
+                                        CustomApp5 = new CustomAppControlUnitViewModel((int)CustomApp.App5, change.Current, null, null);
                                     else
                                     {
                                         CustomApp5.AppName = change.Current.Name;
@@ -385,15 +386,15 @@ namespace PB_Menu.ViewModels
             // already exist, which means the config must have produced an item for each index 0 to
             // 4.
             if (string.IsNullOrEmpty(CustomApp1.AppPath))
-                customAppIndex = 0;
+                customAppIndex = (int)CustomApp.App1;
             else if (string.IsNullOrEmpty(CustomApp2.AppPath))
-                customAppIndex = 1;
+                customAppIndex = (int)CustomApp.App2;
             else if (string.IsNullOrEmpty(CustomApp3.AppPath))
-                customAppIndex = 2;
+                customAppIndex = (int)CustomApp.App3;
             else if (string.IsNullOrEmpty(CustomApp4.AppPath))
-                customAppIndex = 3;
+                customAppIndex = (int)CustomApp.App4;
             else if (string.IsNullOrEmpty(CustomApp5.AppPath))
-                customAppIndex = 4;
+                customAppIndex = (int)CustomApp.App5;
 
             // All five slots are occupied. The pick is dropped without saving, which matches the
             // add button being hidden in this state.
