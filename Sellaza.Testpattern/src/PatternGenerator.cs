@@ -62,7 +62,6 @@ namespace Sellaza.Testpattern
             var center66 = dim / 3 * 2;
             var center75 = center100 + center50;
             var cornerSize = width / 4;
-            var halfwidth = width / 2;
 
             // One less than the size so DrawRectangle's outline lands on the last pixel column and
             // row.
@@ -112,10 +111,10 @@ namespace Sellaza.Testpattern
             int minX = screens.Min(r => r.Item2.Left);
             int minY = screens.Min(r => r.Item2.Top);
 
-            int Width = maxX - minX;
-            int Height = maxY - minY;
+            int width = maxX - minX;
+            int height = maxY - minY;
 
-            Bitmap image = new Bitmap(Width, Height);
+            Bitmap image = new Bitmap(width, height);
 
             using Graphics g = Graphics.FromImage(image);
             g.Clear(Color.Black);
@@ -124,7 +123,7 @@ namespace Sellaza.Testpattern
             {
                 // Always three entries because drawAuxInfo rejects any other count. An ID of -1 or
                 // below becomes an empty string, not a missing entry.
-                string[] auxInfo = new List<string> { name, screen.Item1 > -1 ? string.Format("ID: {0}", screen.Item1) : string.Empty, ipAddress }.ToArray();
+                string[] auxInfo = { name, screen.Item1 > -1 ? string.Format("ID: {0}", screen.Item1) : string.Empty, ipAddress };
                 PatternGenerator testpatternGenerator = new PatternGenerator(screen.Item2.Width, screen.Item2.Height);
                 Bitmap testpattern = testpatternGenerator.Generate(kind, auxInfo);
                 g.DrawImageUnscaled(testpattern, screen.Item2.X - minX, screen.Item2.Y - minY, screen.Item2.Width, screen.Item2.Height);
@@ -500,7 +499,6 @@ namespace Sellaza.Testpattern
 
         private void drawPhase(Graphics g, int boxSize)
         {
-            var bitmaps = phasePatterns;
             var pCount = 6;
             var qCount = 4;
             // Tiles only cells whose centres lie within the middle 90% horizontally and the middle
@@ -515,7 +513,7 @@ namespace Sellaza.Testpattern
                 // at (0.5, 0.3) gives p=3, q=1, index 9.
                 var p = (int)Math.Floor(r.X * pCount);
                 var q = (int)Math.Floor(r.Y * qCount);
-                var bm = bitmaps[(p + pCount * q) % bitmaps.Length];
+                var bm = phasePatterns[(p + pCount * q) % phasePatterns.Length];
 
                 using var brush = new TextureBrush(bm, WrapMode.Tile, new Rectangle(0, 0, bm.Width, bm.Height));
                 g.FillRectangle(brush, r.Rect);
