@@ -7,9 +7,9 @@ namespace Sellaza.Interop.PandorasAutomation
     {
         #region Convenience Methods
 
-        public static bool GetResourceMetaDataAreValidByDmxId(int dmxfolderId, int dmxId)
+        public static bool GetResourceMetaDataAreValidByDmxId(int dmxFolderId, int dmxId)
         {
-            lock (_lock) { return _GetResourceMetaDataAreValidByDmxId(dmxfolderId, dmxId); }
+            lock (_lock) { return _GetResourceMetaDataAreValidByDmxId(dmxFolderId, dmxId); }
         }
 
         public static bool CloneCMesh(string pSourceMeshPath, string pTargetMeshPath, bool setDmxIds, int dmxFolderId, int dmxId)
@@ -47,7 +47,7 @@ namespace Sellaza.Interop.PandorasAutomation
         /// </summary>
         [DllImport(@"PandorasAutomation64.dll", EntryPoint = "AutoGetResourceMetaDataAreValidByDmxId")]
         [return: MarshalAs(UnmanagedType.I1)]
-        private static extern bool _GetResourceMetaDataAreValidByDmxId([MarshalAs(UnmanagedType.I4)] int dmxfolderId, [MarshalAs(UnmanagedType.I4)] int dmxId);
+        private static extern bool _GetResourceMetaDataAreValidByDmxId([MarshalAs(UnmanagedType.I4)] int dmxFolderId, [MarshalAs(UnmanagedType.I4)] int dmxId);
 
         /// <summary>
         /// Both paths are passed as null-terminated UTF-8 strings. setDmxIds also crosses as a
