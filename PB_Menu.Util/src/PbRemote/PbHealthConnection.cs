@@ -2,8 +2,6 @@ using System;
 using System.Net;
 using System.Reactive.Linq;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 using Sellaza.Core;
 using Sellaza.Log;
 using Sellaza.Net;
